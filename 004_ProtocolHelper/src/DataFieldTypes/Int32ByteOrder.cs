@@ -26,6 +26,14 @@ namespace ProtocolHelper.DataFieldTypes
         ABCD = 0,
         DCBA = 1,
         BADC = 2,
-        CDAB = 3
+        CDAB = 3,
+        /// <summary>
+        /// Names used by GarveVio.Proxy for a 32-bit value sent low register first, each register
+        /// big-endian: the BADC order.
+        /// </summary>
+        BigEndianByteSwap = BADC,
+        TwoFourOneThree = BADC,
+        ByteOrder2 = BADC,
+        ReverseSignificance = BADC
     };
 }

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO.Ports;
 using Agent.Common;
-using Agent.Common.TypeExtensions;
+using ProtocolHelper.TypeExtensions;
 
 namespace ProtocolHelper.Serial
 {
