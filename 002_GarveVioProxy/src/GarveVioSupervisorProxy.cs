@@ -64,7 +64,7 @@ namespace GarveVio.Proxy
         /// <summary>
         /// Created on first use and reused for the life of the proxy.
         /// </summary>
-        public GarveVio.Proxy.StorageClasses.NetInfo NetData => _netInfo ?? (_netInfo = new NetInfo(GetCurrentTransport));
+        public GarveVio.Proxy.StorageClasses.NetInfo NetData => _netInfo ?? (_netInfo = new NetInfo(GetCurrentTransport, ModbusAddress));
 
         /// <summary>
         /// Evaluated again on every loop test that uses it.

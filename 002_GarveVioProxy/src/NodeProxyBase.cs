@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows;
 using Agent.Core.Logging;
 using Agent.Core.Misc;
-using Agent.Core.SensorNetworks.Entity;
 using GarveVio.Proxy.Messages;
 using GarveVio.Proxy.StorageClasses;
 using GarveVio.Proxy.Transport;
@@ -61,7 +60,7 @@ namespace GarveVio.Proxy
             _transport = transport;
             try
             {
-                MetaInfo = new MetaInfo(GetCurrentTransport);
+                MetaInfo = new MetaInfo(GetCurrentTransport, ModbusAddress);
             }
             catch (Exception ex)
             {
@@ -77,7 +76,7 @@ namespace GarveVio.Proxy
         public NodeProxyBase(string address)
         {
             _address = address;
-            MetaInfo = new MetaInfo(GetCurrentTransport);
+            MetaInfo = new MetaInfo(GetCurrentTransport, ModbusAddress);
 
         }
 
@@ -130,9 +129,9 @@ namespace GarveVio.Proxy
         /// <summary>
         /// Created on first use and cached.
         /// </summary>
-        protected GlobalInfo GlobalData => GlobalTable ?? (GlobalTable = new GlobalInfo(GetCurrentTransport));
+        protected GlobalInfo GlobalData => GlobalTable ?? (GlobalTable = new GlobalInfo(GetCurrentTransport, ModbusAddress));
 
-        protected MetaInfo MetaData => MetaInfo ?? (MetaInfo = new MetaInfo(GetCurrentTransport));
+        protected MetaInfo MetaData => MetaInfo ?? (MetaInfo = new MetaInfo(GetCurrentTransport, ModbusAddress));
 
         /// <summary>
         /// Read once with Page forced to 0, then cached for the life of the proxy. A fresh read

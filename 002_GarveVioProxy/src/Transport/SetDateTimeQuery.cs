@@ -3,7 +3,7 @@ using ProtocolHelper.DataFieldTypes;
 
 namespace GarveVio.Proxy.Transport
 {
-    public class SetDateTimeQuery : PresetMultipleRegistersQuery
+    public class SetDateTimeQuery : ModbusRtuWriteBlockQuery
     {
         /// <summary>
         /// Writes a date and time as a register block starting at parameterAddress.

@@ -46,7 +46,7 @@ namespace GarveVio.Proxy.Transport
             return response.Data.Value;
         }
 
-        public void WriteLongRegister(byte nodeAddress, ushort registerAddress, uint value, int tries, int timeOutmS)
+        public void WriteLongRegister(byte nodeAddress, ushort registerAddress, uint value, int tries = 3, int timeOutmS = 500)
         {
             var data = new LongDataField(Int32ByteOrder.ReverseSignificance) { Value = value };
             var query = new PresetLongRegisterQuery(nodeAddress, registerAddress, data);
