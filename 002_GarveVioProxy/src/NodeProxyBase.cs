@@ -567,7 +567,7 @@ namespace GarveVio.Proxy
             while ((DateTime.Now - start).TotalSeconds < 20)
             {
                 Thread.Sleep(5000);
-                if (before != Transport.ReadSingleRegister(1, MetaData.MetaDataIndex, 3, 500))
+                if (before != Transport.ReadSingleRegister(1, 0x0E18, 3, 500))
                     break;
             }
         }

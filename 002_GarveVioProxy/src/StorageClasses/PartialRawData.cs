@@ -73,8 +73,8 @@ namespace GarveVio.Proxy.StorageClasses
 			{
 				// the next 2 bytes are the version, swap them with the end of the buffer so we can parse it
 				byte[] begin = new byte[2];
-				Version = (ushort)((begin[0] * 256) + begin[1]);
 				System.Buffer.BlockCopy(array, (int)offset, begin, 0, begin.Length);
+				Version = (ushort)((begin[0] * 256) + begin[1]);
 				System.Buffer.BlockCopy(array, (int)offset + begin.Length, array, (int)offset, 26);
 				System.Buffer.BlockCopy(begin, 0, array, (int)offset + 26, begin.Length);
 			}
