@@ -218,9 +218,9 @@ namespace GarveVio.Proxy
         public uint ArrayCountByNumber(uint startArray)
         {
             var lastAvailable = ArrayNumber();
-            // Wraps to a huge value if startArray is past the last array; the Min then caps it at
-            // the available count.
-            var neededFromFirstAvailable = lastAvailable - startArray;
+            // Wraps to a huge value if startArray is more than one past the last array; the Min
+            // then caps it at the available count.
+            var neededFromFirstAvailable = lastAvailable - startArray + 1;
             return Math.Min(lastAvailable - FirstArrayNumberAvailable() + 1, neededFromFirstAvailable);
         }
 
