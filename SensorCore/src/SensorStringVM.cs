@@ -46,7 +46,7 @@ namespace AddressableStrings.SensorCore
         private string _portName;
         private int _baudRateIdx;
         private List<byte> _addressRange = new List<byte>();
-        private List<string> _viewSensorList = new List<string>();
+        private List<string> _viewSensorList;
         private string _selectedAddress;
         private byte _newSensorAddress;
         private SensorNode _currentNode;
@@ -306,10 +306,11 @@ namespace AddressableStrings.SensorCore
         private void FindSensors()
         {
             var nodes = new List<SensorNode>();
+            Status = $"Searching {PortName}...";
+            string failure = null;
             lock (_portLock)
             {
                 CloseTransport();
-                Status = $"Searching {PortName}...";
                 try
                 {
                     _transport = OpenTransport();
@@ -320,15 +321,15 @@ namespace AddressableStrings.SensorCore
                         if (model != null && _modelHash.TryGetValue(model, out nodeType))
                             nodes.Add(new SensorNode(address, model, nodeType));
                     }
-                    Status = nodes.Count == 0 ? $"No sensors found on {PortName}" : $"{nodes.Count} sensors found";
                 }
                 catch (Exception e) when (IsPortFailure(e))
                 {
-                    Status = $"Cannot open {PortName}: {e.Message}";
+                    failure = $"Cannot open {PortName}: {e.Message}";
                 }
                 if (nodes.Count == 0)
                     CloseTransport();
             }
+            Status = failure ?? (nodes.Count == 0 ? $"No sensors found on {PortName}" : $"{nodes.Count} sensors found");
             SetNodes(nodes);
             _initDone = true;
             RaisePropertyChanged(nameof(InitDone));

@@ -110,12 +110,23 @@ namespace SensorCore.Tests
         [Fact]
         public void FindsNothingQuicklyWhereNothingAnswersOrTheModelIsUnknown()
         {
-            // 4 answers with a model the hash lacks; 5 and 6 do not answer.
+            // 4 answers with a model the hash lacks; 5 does not answer. As the window does, the
+            // first empty find tries the next baud rate, while InitDone is still true.
             var vm = NewVM(new Dictionary<string, string> { { "6150E", "6150E" } });
+            var finds = new List<bool>();
+            vm.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName != "InitDone")
+                    return;
+                finds.Add(vm.InitDone && vm.ViewSensorList.Count == 0);
+                if (finds.Count == 1)
+                    vm.TryNextBaud();
+            };
             var watch = Stopwatch.StartNew();
-            Find(vm, "4-6");
+            Find(vm, "4-5");
             Assert.True(watch.ElapsedMilliseconds < 2500, watch.ElapsedMilliseconds.ToString());
-            Assert.Empty(vm.ViewSensorList);
+            Assert.Equal(new[] { true, true }, finds);
+            Assert.Equal(57600, vm.CurrentBaud);
             Assert.Null(vm.ReadSensor(4));
         }
 
