@@ -14,7 +14,7 @@ namespace ModbusDevice
     /// 127.0.0.1, one register bank per slave address (see DataFile). Functions: 0x03 and 0x04 read,
     /// 0x06 writes one register, 0x10 writes several. A register the bank does not hold gives
     /// exception 2, another function exception 1. A frame with a bad CRC or for a slave without a
-    /// bank gets no answer; writes to slave 0 go to every bank, with no answer.
+    /// bank gets no answer.
     /// Register 3607 is the page register: while it holds a page other than 0 and 0x6E0C, register
     /// r stands for flash address page &lt;&lt; 16 | r of the same bank.
     /// </summary>
@@ -173,13 +173,6 @@ namespace ModbusDevice
             var word = (ushort)(frame[4] << 8 | frame[5]);
             lock (_bankLock)
             {
-                if (slave == 0)
-                {
-                    if (function == 0x06 || function == 0x10)
-                        foreach (var each in _banks.Values)
-                            Write(each, register, WriteValues(frame));
-                    return null;
-                }
                 Dictionary<uint, ushort> bank;
                 if (!_banks.TryGetValue(slave, out bank))
                     return null;

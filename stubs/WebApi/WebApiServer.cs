@@ -20,12 +20,10 @@ namespace WebApi
     /// nodeTypeDescription and settings (readInterval, deploymentPeriod, utcOffset). A device's
     /// network is the devices whose supervisorId is its serial. Its "partialPackets" (optional) are
     /// taken as uploaded before.
-    /// Methods (every one takes apiToken): getDevices (optional filters dataType, nodeType,
-    /// supervisorId), getDevice and getNetwork (serialId), configureDevice (serialId and any of the
-    /// settings), uploadPartialPackets (partialPackets: 32-byte data arrays in Base64; the address of
-    /// a packet is the serial it carries), getAllPartialAddresses (serialId: the addresses of the
-    /// packets of the device and its network), getPartialPackets (address, optional startDate, format
-    /// 2 = Base64, page from 1, pageSize). State lives in memory only.
+    /// Methods (every one takes apiToken): getDevice and getNetwork (serialId), configureDevice
+    /// (serialId and any of the settings), uploadPartialPackets (partialPackets: 32-byte data arrays
+    /// in Base64; the address of a packet is the serial it carries), getPartialPackets (address,
+    /// optional startDate, format 2 = Base64, page from 1, pageSize). State lives in memory only.
     /// Errors come back in an error object with HTTP status 200.
     /// </summary>
     public class WebApiServer : IDisposable
@@ -71,12 +69,10 @@ namespace WebApi
                 _packets.AddRange(data["partialPackets"].Select(p => Decode((string)p)));
             _methods = new Dictionary<string, Func<JObject, JToken>>
             {
-                { "getDevices", GetDevices },
                 { "getDevice", GetDevice },
                 { "getNetwork", GetNetwork },
                 { "configureDevice", ConfigureDevice },
                 { "uploadPartialPackets", UploadPartialPackets },
-                { "getAllPartialAddresses", GetAllPartialAddresses },
                 { "getPartialPackets", GetPartialPackets }
             };
         }
@@ -226,18 +222,6 @@ namespace WebApi
             return new JObject(names.Select(n => new JProperty(n, device[n])));
         }
 
-        private JToken GetDevices(JObject parameters)
-        {
-            var dataType = Param<int?>(parameters, "dataType", true);
-            var nodeType = Param<int?>(parameters, "nodeType", true);
-            var supervisorId = Param<int?>(parameters, "supervisorId", true);
-            return new JArray(_devices
-                .Where(d => dataType == null || (int)d["dataType"] == dataType)
-                .Where(d => nodeType == null || (int)d["nodeType"] == nodeType)
-                .Where(d => supervisorId == null || (string)d["supervisorId"] == supervisorId.ToString())
-                .Select(d => d["serialId"]));
-        }
-
         private JToken GetDevice(JObject parameters)
         {
             var device = Device(Param<string>(parameters, "serialId"));
@@ -308,14 +292,6 @@ namespace WebApi
             {
                 throw new RpcError(InvalidFormat, "A partial packet with no valid sample time");
             }
-        }
-
-        private JToken GetAllPartialAddresses(JObject parameters)
-        {
-            var device = Device(Param<string>(parameters, "serialId"));
-            var serials = Network(device).Select(d => (string)d["serialId"]).Concat(new[] { (string)device["serialId"] });
-            var addresses = _packets.Select(p => p.Address).Where(serials.Contains).Distinct().OrderBy(a => a);
-            return new JObject { ["addresses"] = new JArray(addresses) };
         }
 
         private JToken GetPartialPackets(JObject parameters)

@@ -59,6 +59,7 @@ namespace GarveVio.Proxy.Tests
         {
             Assert.Equal(50123u, Connect().SerialNumber);
             Assert.Equal("770", _proxy.Version);
+            Assert.Equal(7, _proxy.GetChannelNumber());
             Assert.Throws<ArgumentException>(() => new GarveVioSupervisorProxy(Address, 50124));
         }
 

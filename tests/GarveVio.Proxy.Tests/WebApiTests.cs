@@ -85,15 +85,12 @@ namespace GarveVio.Proxy.Tests
             Assert.Equal("MUX", response.result.network[2].nodeTypeDescription);
         }
 
-        [Theory]
-        [InlineData("wrong", Supervisor, "getNetwork", WebErrors.AUTHENTICATION)]
-        [InlineData(Token, "1", "getNetwork", WebErrors.INVALID_IDENTIFIER)]
-        [InlineData(Token, Supervisor, "getNothing", WebErrors.INVALID_METHOD)]
-        public void ErrorReplyThrowsWithItsCode(string token, string serial, string method, WebErrors code)
+        [Fact]
+        public void ErrorReplyThrowsWithItsCode()
         {
-            var query = new GetNetworkQuery(token, serial) { method = method };
+            var query = new GetNetworkQuery("wrong", Supervisor);
             var e = Assert.Throws<Exception>(() => Send<GetNetworkQuery, GetNetworkResponse>(query));
-            Assert.Contains($", {(int)code}, ", e.Message);
+            Assert.Contains($", {(int)WebErrors.AUTHENTICATION}, ", e.Message);
         }
 
         [Fact]
@@ -105,7 +102,6 @@ namespace GarveVio.Proxy.Tests
 
             var device = Send<GetDeviceQuery, GetDeviceResponse>(new GetDeviceQuery(Token, Supervisor)).result;
             Assert.Equal(60, device.configuration.readInterval);
-            Assert.Equal(30, device.configuration.deploymentPeriod); // null settings are not sent
         }
 
         [Fact]

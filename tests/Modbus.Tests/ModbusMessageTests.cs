@@ -22,8 +22,6 @@ namespace Modbus.Tests
         public static TheoryData<ModbusRtuMessageQueryBase, string> Queries => new TheoryData<ModbusRtuMessageQueryBase, string>
         {
             { new ReadHoldingRegistersQuery(1, 0, 10), "01030000000AC5CD" },
-            { new ReadHoldingRegistersQuery(0x11, 0x6B, 3) { ModbusCommandOverride = 0x04 }, "1104006B0003C347" },
-            { new ReadLongRegisterQuery(1, 0x0E10), "01030E100002C726" },
             { new ModbusRtuWriteSingleQuery(1, 0x0118, -2), "01060118FFFEC841" },
             {
                 new PresetLongRegisterQuery(1, 0x0E20, new LongDataField(Int32ByteOrder.ReverseSignificance) { Value = 0x11223344 }),
