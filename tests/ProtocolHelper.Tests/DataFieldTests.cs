@@ -58,14 +58,14 @@ namespace ProtocolHelper.Tests
         }
 
         /// <summary>
-        /// Letters are byte positions from the least significant (A) and name the wire order;
+        /// Letters name the wire order, A the most significant byte;
         /// 0x40490FDB is the bit pattern of (float)Math.PI.
         /// </summary>
         [Theory]
-        [InlineData(Int32ByteOrder.ABCD, "DB0F4940")]
-        [InlineData(Int32ByteOrder.DCBA, "40490FDB")]
-        [InlineData(Int32ByteOrder.CDAB, "4940DB0F")]
-        // BADC and its aliases BigEndianByteSwap, TwoFourOneThree, ByteOrder2: low register first, each big-endian.
+        [InlineData(Int32ByteOrder.ABCD, "40490FDB")]
+        [InlineData(Int32ByteOrder.DCBA, "DB0F4940")]
+        [InlineData(Int32ByteOrder.BADC, "4940DB0F")]
+        // CDAB and its aliases BigEndianByteSwap, TwoFourOneThree, ByteOrder2: low register first, each big-endian.
         [InlineData(Int32ByteOrder.ReverseSignificance, "0FDB4049")]
         public void Int32OrdersOfLongAndFloat(Int32ByteOrder order, string wire)
         {
@@ -85,7 +85,7 @@ namespace ProtocolHelper.Tests
         [Fact]
         public void ExtendedAddressSendsLeastSignificantWordFirst()
         {
-            var fresh = RoundTrip(new ExtendedAddressField(0x1122334455667788), new ExtendedAddressField(0), "7788556633441122");
+            var fresh = RoundTrip(new ExtendedAddressField(0) { Value = 0x1122334455667788 }, new ExtendedAddressField(0), "7788556633441122");
             Assert.Equal(0x1122334455667788ul, fresh.Value);
         }
 

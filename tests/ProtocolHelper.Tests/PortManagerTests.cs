@@ -54,25 +54,86 @@ namespace ProtocolHelper.Tests
             try
             {
                 var peer = Peer(listener);
-                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                IPortManager manager;
-                if (stream)
-                {
-                    var s = new TcpStreamPortManager("127.0.0.1", port);
-                    s.SetReadTimeoutMilliseconds(300);
-                    manager = s;
-                }
-                else
-                {
-                    var n = new NetworkPortManager("127.0.0.1", port);
-                    n.ReadTimeoutMilliseconds(300);
-                    manager = n;
-                }
-                using (manager)
+                using (var manager = Manager(stream, listener))
                 {
                     Assert.Equal(Reply, manager.SendAndReceive(Query, ThreeBytes, 2, 10));
                 }
                 Assert.Equal(Query.Concat(Query), await peer);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        private static IPortManager Manager(bool stream, TcpListener listener)
+        {
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            if (stream)
+            {
+                var s = new TcpStreamPortManager("127.0.0.1", port);
+                s.SetReadTimeoutMilliseconds(300);
+                return s;
+            }
+            var n = new NetworkPortManager("127.0.0.1", port);
+            n.ReadTimeoutMilliseconds(300);
+            return n;
+        }
+
+        /// <summary>
+        /// Peer on one connection: reads the query, then either closes without a reply or answers
+        /// and drops the connection (reset).
+        /// </summary>
+        private static Task Answer(TcpListener listener, bool reply) => Task.Run(() =>
+        {
+            using (var client = listener.AcceptTcpClient())
+            {
+                client.GetStream().Read(new byte[Query.Length], 0, Query.Length);
+                if (!reply) return;
+                client.GetStream().Write(Reply, 0, Reply.Length);
+                client.Client.LingerState = new LingerOption(true, 0);
+            }
+        });
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TcpManagersFailWhenPeerClosesWithoutReply(bool stream)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using (var manager = Manager(stream, listener))
+                {
+                    Answer(listener, false);
+                    var exchange = Task.Run(() => manager.SendAndReceive(Query, ThreeBytes, 1, 10));
+                    Assert.True(((System.IAsyncResult)exchange).AsyncWaitHandle.WaitOne(5000), "the exchange spins on the closed connection");
+                    Assert.NotNull(exchange.Exception);
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task NetworkManagerConnectsAgainAfterPeerDrops()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using (var manager = Manager(false, listener))
+                {
+                    var dropped = Answer(listener, true);
+                    Assert.Equal(Reply, manager.SendAndReceive(Query, ThreeBytes, 1, 10));
+                    await dropped;
+                    Assert.ThrowsAny<System.Exception>(() => manager.SendAndReceive(Query, ThreeBytes, 1, 10));
+                    Answer(listener, true);
+                    Assert.Equal(Reply, manager.SendAndReceive(Query, ThreeBytes, 1, 10));
+                }
             }
             finally
             {

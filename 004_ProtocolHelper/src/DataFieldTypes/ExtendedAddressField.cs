@@ -53,6 +53,7 @@ namespace ProtocolHelper.DataFieldTypes
 
         public override void Pack(Byte[] array, ref uint offset)
         {
+            ValueToFields();
             _addressLsw.Pack(array, ref offset);
             _address1.Pack(array, ref offset);
             _address2.Pack(array, ref offset);

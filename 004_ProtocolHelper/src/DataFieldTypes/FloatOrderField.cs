@@ -5,7 +5,7 @@ namespace ProtocolHelper.DataFieldTypes
 {
     /// <summary>
     /// Four-byte float field whose wire order is one of the Int32ByteOrder patterns. ByteOrder
-    /// letters index the bytes returned by BitConverter, so A is the lowest byte on a little-endian
+    /// letters index the bytes returned by BitConverter, so A is the highest byte on a little-endian
     /// host.
     /// </summary>
     public class FloatOrderField : DataFieldBase<float>

@@ -6,10 +6,10 @@ namespace ProtocolHelper.DataFieldTypes
     /// </summary>
     public enum ByteOrder
     {
-        A=0,
-        B=1,
-        C=2,
-        D=3
+        A=3,
+        B=2,
+        C=1,
+        D=0
     };
 
     /// <summary>
@@ -20,7 +20,7 @@ namespace ProtocolHelper.DataFieldTypes
     public enum Int32ByteOrder
     {
         /// <summary>
-        /// The names list the wire order, e.g. CDAB sends the upper 16-bit word first and the lower
+        /// The names list the wire order, e.g. CDAB sends the lower 16-bit word first and the upper
         /// word second.
         /// </summary>
         ABCD = 0,
@@ -29,11 +29,11 @@ namespace ProtocolHelper.DataFieldTypes
         CDAB = 3,
         /// <summary>
         /// Names used by GarveVio.Proxy for a 32-bit value sent low register first, each register
-        /// big-endian: the BADC order.
+        /// big-endian: the CDAB order.
         /// </summary>
-        BigEndianByteSwap = BADC,
-        TwoFourOneThree = BADC,
-        ByteOrder2 = BADC,
-        ReverseSignificance = BADC
+        BigEndianByteSwap = CDAB,
+        TwoFourOneThree = CDAB,
+        ByteOrder2 = CDAB,
+        ReverseSignificance = CDAB
     };
 }

@@ -4,7 +4,7 @@ namespace ProtocolHelper.DataFieldTypes
 {
     /// <summary>
     /// Unsigned 32-bit field with the same byte-order patterns as FloatOrderField. Letter A is bits
-    /// 0 to 7 and D is bits 24 to 31.
+    /// 24 to 31 and D is bits 0 to 7.
     /// </summary>
     public class LongDataField : DataFieldBase<uint>
     {
@@ -24,7 +24,7 @@ namespace ProtocolHelper.DataFieldTypes
 
         private byte IndexFromValue(ByteOrder index)
         {
-            // The letter value picks the shift, e.g. ByteOrder.C takes bits 16 to 23.
+            // The letter value picks the shift, e.g. ByteOrder.C takes bits 8 to 15.
             return (byte)((Value >> (8 * (int)index)) & 0xFF);
         }
 

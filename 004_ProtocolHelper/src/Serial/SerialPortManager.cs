@@ -36,11 +36,14 @@ namespace ProtocolHelper.Serial
         }
 
         public SerialPortManager(SerialPortParameters parameters) :
-            base(parameters.Name, parameters.Baudrate)
+            base(parameters.Name, parameters.Baudrate, parameters.Parity, parameters.DataBits, parameters.Stopbits)
         {
             _instanceCount++;
 
             _parameters = parameters;
+            Handshake = parameters.Handshake;
+            DtrEnable = parameters.DTREnable;
+            RtsEnable = parameters.RTSEnable;
         }
 
         public Byte[] SendAndReceive(byte[] data, PredicateDelegate finishedCriteria)

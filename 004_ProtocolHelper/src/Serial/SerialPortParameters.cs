@@ -28,7 +28,8 @@ namespace ProtocolHelper.Serial
         }
 
         /// <summary>
-        /// Defaults are no handshake, no parity, one stop bit, and DTR and RTS off.
+        /// Defaults are no handshake, no parity, one stop bit, DTR and RTS off, and the default
+        /// timeouts.
         /// </summary>
         public SerialPortParameters(int baudrate, int dataBits)
         {
@@ -39,6 +40,8 @@ namespace ProtocolHelper.Serial
             Stopbits = StopBits.One;
             DTREnable = false;
             RTSEnable = false;
+            ReadTimeout = DefaultTimeout;
+            WriteTimeout = DefaultTimeout;
         }
 
         public string Name { get; set; }
@@ -50,8 +53,8 @@ namespace ProtocolHelper.Serial
         public bool DTREnable { get; set; }
         public bool RTSEnable { get; set; }
         /// <summary>
-        /// ReadTimeout and WriteTimeout stay 0 unless set. They are copied onto the port before
-        /// each exchange.
+        /// ReadTimeout and WriteTimeout stay DefaultTimeout unless set. They are copied onto the
+        /// port before each exchange.
         /// </summary>
         public int ReadTimeout { get; set; }
         public int WriteTimeout { get; set; }
@@ -60,5 +63,6 @@ namespace ProtocolHelper.Serial
 
         public const int DefaultBaudRate = 9600;
         public const int DefaultDataBits = 8;
+        public const int DefaultTimeout = 500;
     }
 }

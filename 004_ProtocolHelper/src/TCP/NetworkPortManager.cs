@@ -10,8 +10,8 @@ using ProtocolHelper.TypeExtensions;
 namespace ProtocolHelper.TCP
 {
     /// <summary>
-    /// Raw TCP socket. It connects on the first exchange and is reused for later exchanges until
-    /// Dispose.
+    /// Raw TCP socket. It connects on the first exchange, and again once the connection is lost,
+    /// and is reused for later exchanges until Dispose.
     /// </summary>
     public class NetworkPortManager : IPortManager
     {
@@ -52,9 +52,9 @@ namespace ProtocolHelper.TCP
 
         /// <summary>
         /// Completion is checked before the first receive, so a check that passes on an empty array
-        /// returns without reading. Each Receive waits up to ReceiveTimeout, and a timeout throws,
-        /// which lets the retry resend. The loop also stops, returning what it has, once the socket
-        /// reports it is not connected.
+        /// returns without reading. Each Receive waits up to ReceiveTimeout, and a timeout or a
+        /// connection closed by the peer throws, which lets the retry resend. The loop also stops,
+        /// returning what it has, once the socket reports it is not connected.
         /// </summary>
         private byte[] Read(SerialPortManager.PredicateDelegate finishedCriteria)
         {
@@ -63,7 +63,8 @@ namespace ProtocolHelper.TCP
 
             while (_serverSocket.Connected && !finishedCriteria(ref arr))                
             {
-                _serverSocket.Receive(b, 0, b.Length, SocketFlags.None);
+                if (_serverSocket.Receive(b, 0, b.Length, SocketFlags.None) == 0)
+                    throw new SocketException((int)SocketError.ConnectionReset);
                 arr = arr.Append(b[0]);
             }
 
@@ -97,8 +98,9 @@ namespace ProtocolHelper.TCP
                 _finishedRead = finishedCriteria;
                 _query = data;
 
-              if (_serverSocket == null)
+              if (_serverSocket == null || !_serverSocket.Connected)
                 {
+                    _serverSocket?.Close();
                     _serverSocket =  ConnectSocket(PortName, PortNumber);
                 }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using Agent.Common;
@@ -65,7 +66,8 @@ namespace ProtocolHelper.TCP
             var b = new byte[1]; // one at a time
             do
             {
-                _reader.Read(b, 0, 1);
+                if (_reader.Read(b, 0, 1) == 0)
+                    throw new EndOfStreamException("Connection closed by the remote host");
                 arr.AddRange(b);
                 _response = arr.ToArray();
             } while (!finishedCriteria(ref _response));
@@ -136,7 +138,7 @@ namespace ProtocolHelper.TCP
         public void Dispose()
         {
             DebugHelper.LogCommMessage($"TcpStreamPortManager Close {PortName}:{PortNumber}");
-            _client?.GetStream().Close();
+            _reader?.Close();
             _client?.Close();
         }
     }

@@ -61,7 +61,7 @@ namespace TransportReadWrite
         }
 
         /// <summary>
-        /// count floats from register on, each two registers low word first (BADC); null for a bad
+        /// count floats from register on, each two registers low word first (CDAB); null for a bad
         /// reply.
         /// </summary>
         public float[] ReadFloats(byte address, ushort register, int count)
@@ -71,7 +71,7 @@ namespace TransportReadWrite
             if (!response.IsValid())
                 return null;
             var values = new float[count];
-            var field = new FloatOrderField(Int32ByteOrder.BADC);
+            var field = new FloatOrderField(Int32ByteOrder.CDAB);
             uint offset = 0;
             for (var i = 0; i < count; i++)
             {
