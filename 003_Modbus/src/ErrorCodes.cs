@@ -3,8 +3,8 @@ namespace Modbus
     using System.Collections.Generic;
 
     /// <summary>
-    /// Maps protocol exception codes to readable names; codes 8 and 9 have no entry, so lookups for
-    /// them fail.
+    /// Maps protocol exception codes to readable names; code 9 has no entry, so a lookup for it
+    /// fails.
     /// </summary>
     public static class ErrorCodes
     {
@@ -16,7 +16,8 @@ namespace Modbus
             {4, "SERVER_FAILURE"},
             {5, "ACKNOWLEDGE"},
             {6, "BUSY"},
-            {7, "PARITY_ERROR"},
+            {7, "NEGATIVE_ACKNOWLEDGE"},
+            {8, "PARITY_ERROR"},
             {10, "GATEWAY_UNAVAIL"},
             {11, "TARGET_NO_RESPONSE"},
         };
