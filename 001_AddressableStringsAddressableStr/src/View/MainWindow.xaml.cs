@@ -98,7 +98,8 @@ namespace AddressableStrings.AddressableStringReader.View {
 
     /// <summary>
     /// Scans DataPath for leftover "TempData" files from an earlier run and offers to save each.
-    /// The matching paths are gathered into one comma-joined string and split again below.
+    /// The matching paths are gathered into one '|'-joined string (no path holds '|') and split
+    /// again below.
     /// </summary>
     private void CheckForTempFile() {
       string tempFileNm = "TempData.txt";
@@ -108,7 +109,7 @@ namespace AddressableStrings.AddressableStringReader.View {
                                         _viewModel.FolderDelim, tempFileNm);
       foreach (var fName in fileNames) {
         if (fName.Contains("TempData")) {
-          tempFilesFound = tempFilesFound + "," + fName;
+          tempFilesFound = tempFilesFound + "|" + fName;
         }
       }
       if (tempFilesFound != "") {
@@ -124,7 +125,7 @@ namespace AddressableStrings.AddressableStringReader.View {
       // Each leftover file is deleted only when the user answers Yes, even if the file dialog is
       // then cancelled. Files answered No stay and are offered again on the next check. Empty
       // files are skipped and never deleted here.
-      foreach (var fName in tempFilesFound.Split(',')) { //Go through all existing files offering to save
+      foreach (var fName in tempFilesFound.Split('|')) { //Go through all existing files offering to save
         var fileInfo = new System.IO.FileInfo(fName);
 
         if (!System.IO.File.Exists(fName) || fileInfo.Length == 0) {//Don't bother if nothing exists
@@ -149,7 +150,12 @@ namespace AddressableStrings.AddressableStringReader.View {
           System.IO.File.Delete(fName);
         }
       }
-      // File.Create truncates, so the session always starts with an empty temp file at TempFile.
+      // File.Create truncates, so the session always starts with an empty temp file at TempFile;
+      // a leftover TempData.txt answered No keeps its readings, and this session takes a new name.
+      if (System.IO.File.Exists(_viewModel.TempFile) && new System.IO.FileInfo(_viewModel.TempFile).Length > 0) {
+        _viewModel.TempFile = String.Format("{0}{1}TempData{2:yyyyMMddHHmmss}.txt", _viewModel.DataPath,
+                                            _viewModel.FolderDelim, DateTime.Now);
+      }
       System.IO.File.Create(_viewModel.TempFile).Dispose();
     }
 
@@ -401,15 +407,15 @@ namespace AddressableStrings.AddressableStringReader.View {
         try {
           // Seconds are turned into milliseconds. "5" gives 5000 ms. The floor is the larger of
           // 2000 ms and MinReadInterval. With MinReadInterval 2500 the floor is 2500 ms, and the
-          // message shows 2500/1000 = 2 by integer division.
-          interval = (int)int.Parse(_viewModel.SampleInterval) * 1000;
-        } catch (FormatException) {
+          // message shows it rounded up to whole seconds, 3.
+          interval = checked((int)int.Parse(_viewModel.SampleInterval) * 1000);
+        } catch (Exception ex) when (ex is FormatException || ex is OverflowException) {
           error = true;
         }
         var minReadInterval = _viewModel.MinReadInterval;
         minReadInterval = Math.Max(2000, minReadInterval);
         if (error || interval < minReadInterval) {
-          MessageBox.Show(String.Format("Please enter an integer interval value >= to {0}", (minReadInterval)/1000),
+          MessageBox.Show(String.Format("Please enter an integer interval value >= to {0}", (minReadInterval + 999)/1000),
                           "Illegal interval!", MessageBoxButton.OK,
                           MessageBoxImage.Hand);
           e.Handled = true;
@@ -476,16 +482,19 @@ namespace AddressableStrings.AddressableStringReader.View {
           } 
           
           // No sensors answered although an address range is set, so the next baud rate is tried,
-          // at most BaudRates.Length times in all.
+          // at most BaudRates.Length times a search.
           if (_viewModel.ViewSensorList == null || _viewModel.ViewSensorList.Count == 0) {
             if (_viewModel.AddressRange != null && _viewModel.AddressRange.Count > 0) {
               if (++_comFailRetry <= _viewModel.BaudRates.Length) {
                 _viewModel.TryNextBaud();
                 _viewModel.Status = String.Format("Try again @ {0}", _viewModel.CurrentBaud);
+              } else {
+                _comFailRetry = 0;
               }
               break;
             }
           }
+          _comFailRetry = 0;
           var lastAddr = (string)Settings.Default["ADDR_SELECTED"];
           _nodeIdx = _viewModel.SetCurrentAddress(lastAddr);
           Dispatcher.Invoke(new Action(() => {

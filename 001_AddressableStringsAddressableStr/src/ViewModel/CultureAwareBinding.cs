@@ -19,7 +19,7 @@ namespace AddressableStrings.AddressableStringReader.ViewModel
 		{
 			get
 			{
-				int numDigs = System.Math.Min(1, (StringFormat.Length - 1 - StringFormat.IndexOf('.'))/2);
+				int numDigs = System.Math.Max(1, (StringFormat.Length - 1 - StringFormat.IndexOf('.'))/2);
 				return string.Format("{{0:F{0}}}", numDigs);
 			}
 		}
