@@ -142,18 +142,18 @@ namespace GarveVio.Proxy
 
         public static void ModifyAddress(ref uint address, int arrayCount)
         {
-            // delta is uint, so a negative arrayCount wraps instead of moving the address
+            // delta is a long (uint times int), so a negative arrayCount moves the address
             // backwards.
             var delta = DataRegisterWidth*arrayCount;
             var proposedAddress = delta + address;
             if (proposedAddress > MaxAddress)
             {
                 // Wraps past the top back into the bottom of the flash address range.
-                proposedAddress = proposedAddress - MaxAddress + MinAddress;
+                proposedAddress = proposedAddress - MaxAddress - DataRegisterWidth + MinAddress;
             }
             else if (proposedAddress < MinAddress)
             {
-                proposedAddress = MaxAddress - (MinAddress - proposedAddress);
+                proposedAddress = MaxAddress + DataRegisterWidth - (MinAddress - proposedAddress);
             }
             address = (uint)(proposedAddress);
         }
@@ -161,10 +161,11 @@ namespace GarveVio.Proxy
         public static void IncrementAddress(ref uint address, int arrayCount)
         {
             var delta = (uint)(DataRegisterWidth * arrayCount);
-            // Unlike ModifyAddress, this wraps to an offset from zero rather than from MinAddress.
+            // Like ModifyAddress, this wraps past the top back into the bottom of the flash
+            // address range.
             if (address + delta > MaxAddress)
             {
-                address = address + delta - MaxAddress;
+                address = address + delta - MaxAddress - DataRegisterWidth + MinAddress;
             }
             else
             {
@@ -176,7 +177,7 @@ namespace GarveVio.Proxy
         {
             var delta = (uint)(arrayCount);
             // Array numbers wrap at MaxDataPoints; for example 1048570 plus 10 becomes 4.
-            if (arrayNumber + delta > MaxDataPoints)
+            if (arrayNumber + delta >= MaxDataPoints)
             {
                 arrayNumber = arrayNumber + delta - MaxDataPoints;
             }

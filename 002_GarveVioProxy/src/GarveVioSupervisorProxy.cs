@@ -26,7 +26,7 @@ namespace GarveVio.Proxy
         /// </summary>
         public const double MaxRadioOnTime = 15.0;
         public const double MinRadioOnTime = 0.5;
-        public const double MaxRadioOffTime = 900.0;
+        public const double MaxRadioOffTime = 655.35; // hundredths of a second in a 16-bit register
         public const double MinRadioOffTime = 1.0;
 
         /// <summary>
@@ -73,15 +73,15 @@ namespace GarveVio.Proxy
 
         /// <summary>
         /// Rebuilds GetNodeList from the per-node records. When the count is zero the list is left
-        /// as it was, including entries from an earlier call.
+        /// empty.
         /// </summary>
         private void RefreshDeviceList()
         {
             NodeInfoLocation info = new NodeInfoLocation(0);
+            GetNodeList.Clear();
             if (NumberOfDevices == 0)
                 return;
 
-            GetNodeList.Clear();
             // Index drives RegisterAddress, so one location object walks every node record.
             for (info.Index = 0; info.Index < NumberOfDevices; info.Index++)
             {

@@ -116,13 +116,19 @@ namespace GarveVio.Proxy
 
         /// <summary>
         /// Writes to protected memory go through this. The action runs with Page set to the key
-        /// value, and Page is set back to 0 afterwards.
+        /// value, and Page is set back to 0 afterwards, also when the action throws.
         /// </summary>
         protected void WriteProtectedMemory(Action action)
         {
             ProtectFlash(false);
-            action.Invoke();
-            ProtectFlash(true);
+            try
+            {
+                action.Invoke();
+            }
+            finally
+            {
+                ProtectFlash(true);
+            }
         }
 
 
@@ -269,8 +275,8 @@ namespace GarveVio.Proxy
             Debug.Write(MetaData.ToString());
             MemoryAddress readAddress = MetaData.StartAddress;
             MemoryAddress writeAddress = MetaData.WriteAddress;
-            // Readings are 32 bytes each, so a 0x400-byte span counts as 32 readings.
-            uint dataCount = (uint)((writeAddress.Address - readAddress.Address ) / 32);
+            // Readings are 16 registers each, so a 0x400-register span counts as 64 readings.
+            uint dataCount = (uint)((writeAddress.Address - readAddress.Address ) / 16);
             // Nothing is changed unless the user answers Yes.
             MessageBoxResult result = MessageBox.Show($"{dataCount} readings on {SerialNumber}", "Ignore Old Data?", MessageBoxButton.YesNoCancel);
             if (result != MessageBoxResult.Yes)
@@ -284,7 +290,7 @@ namespace GarveVio.Proxy
             Debug.Write(MetaData.ToString());
             WriteProtectedMemory(() =>
             {
-                Transport.WriteLongRegister(1, 3613, 0x9d300);
+                Transport.WriteLongRegister(1, 3613, writeAddress.Address);
             });
 
             Debug.Write(MetaData.ToString());
@@ -374,7 +380,7 @@ namespace GarveVio.Proxy
             List<byte> results = new List<byte>();
             MemoryAddress readAddr = ArrayNumberToMemoryAddress(startArrayNumber);
             uint end = startArrayNumber + arrayCount;
-            MemoryAddress write = ArrayNumberToMemoryAddress((end > 1048576) ? 1048576 : end);
+            MemoryAddress write = new MemoryAddress(0x40000u + (((end > 1048576) ? 1048576 : end) * 16u));
 
             results.AddRange(ReadBlock( readAddr, write));
 

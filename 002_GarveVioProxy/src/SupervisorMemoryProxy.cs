@@ -73,13 +73,14 @@ namespace GarveVio.Proxy
                 {
                     if (_globalTable == null)
                     {
-                        _globalTable = new GlobalInfo();
-                        var dataBlock = DataCommon.ReadDataBlockFromFile(_path, 0, _globalTable.LengthBytes());
+                        var table = new GlobalInfo();
+                        var dataBlock = DataCommon.ReadDataBlockFromFile(_path, 0, table.LengthBytes());
                         uint data = 0;
-                        foreach (IDataField field in _globalTable.GlobalDataList)
+                        foreach (IDataField field in table.GlobalDataList)
                         {
                             field.UnPack(dataBlock, ref data);
                         }
+                        _globalTable = table;
                     }
                 }
                 catch (Exception e)
@@ -99,14 +100,15 @@ namespace GarveVio.Proxy
                 {
                         if (_metaInfo == null)
                     {
-                        _metaInfo = new MetaInfo();
+                        var meta = new MetaInfo();
                         // Meta info starts at byte 48 of the dump.
-                        var dataBlock = DataCommon.ReadDataBlockFromFile(_path, 48, _metaInfo.LengthBytes());
+                        var dataBlock = DataCommon.ReadDataBlockFromFile(_path, 48, meta.LengthBytes());
                         uint data = 0;
-                        foreach (IDataField field in _metaInfo.MetaDataList)
+                        foreach (IDataField field in meta.MetaDataList)
                         {
                             field.UnPack(dataBlock, ref data);
                         }
+                        _metaInfo = meta;
                     }
                 }
                 catch (Exception e)
@@ -218,9 +220,8 @@ namespace GarveVio.Proxy
         public uint ArrayCountByNumber(uint startArray)
         {
             var lastAvailable = ArrayNumber();
-            // Wraps to a huge value if startArray is more than one past the last array; the Min
-            // then caps it at the available count.
-            var neededFromFirstAvailable = lastAvailable - startArray + 1;
+            // None are needed when startArray is past the last array.
+            var neededFromFirstAvailable = startArray > lastAvailable ? 0 : lastAvailable - startArray + 1;
             return Math.Min(lastAvailable - FirstArrayNumberAvailable() + 1, neededFromFirstAvailable);
         }
 
@@ -339,7 +340,7 @@ namespace GarveVio.Proxy
                 {
                     if (file.Name.Contains("ram")) continue;
                     if (!file.Name.EndsWith(".bin")) continue;
-                    if (SerialNumber != uint.Parse(file.Name.Replace(".bin", "").Split('_')[0])) continue;
+                    if (!uint.TryParse(file.Name.Replace(".bin", "").Split('_')[0], out var serial) || SerialNumber != serial) continue;
                     _files.Add(new FlashProxyFile(file));
                 }
             }
@@ -393,9 +394,10 @@ namespace GarveVio.Proxy
                 {
                     break;
                 }
-                // Advancing by the number unpacked lets the next pass find the following file; if
-                // nothing unpacks, the same file is read again.
-                startArrayNumber += (uint)DataCommon.UnpackDataArraysFromBlock(rawBytesFlash, result, GlobalData.TimeZoneOffsetMinutes);
+                // Advancing by the number of arrays read lets the next pass find the following
+                // file; an array that does not unpack is skipped, not read again.
+                DataCommon.UnpackDataArraysFromBlock(rawBytesFlash, result, GlobalData.TimeZoneOffsetMinutes);
+                startArrayNumber += (uint)rawBytesFlash.Length / DataCommon.DataByteWidth;
             } while (arrayCount > result.Count);
 
             return result;

@@ -40,7 +40,8 @@ namespace GarveVio.Proxy.Tests
 
         /// <summary>
         /// The supervisor data without its node records (from 3709 up to '@ 600'), and with its first
-        /// four arrays copied to arrays 4094-4097, across the flash page boundary at 0x50000.
+        /// four arrays copied to arrays 4094-4097, across the flash page boundary at 0x50000, and its
+        /// second to the last array, 1048575.
         /// </summary>
         private GarveVioSupervisorProxy ConnectEdited()
         {
@@ -50,6 +51,8 @@ namespace GarveVio.Proxy.Tests
             var arrays = lines.SkipWhile(l => !l.StartsWith("@ 0x40000")).Skip(1).Take(4).ToList();
             lines.Add("@ 0x4FFE0");
             lines.AddRange(arrays);
+            lines.Add("@ 0x103FFF0");
+            lines.Add(arrays[1]);
             File.WriteAllLines(_edited, lines);
             return Connect(_edited);
         }
@@ -85,6 +88,14 @@ namespace GarveVio.Proxy.Tests
         }
 
         [Fact]
+        public void WithoutNodesTheStatusListsOnlyTheSupervisor()
+        {
+            File.WriteAllLines(_edited, File.ReadAllLines(Supervisor).Select(l => l.EndsWith("# 3650 node count") ? "0" : l));
+            Connect(_edited).GetNetworkStatus();
+            Assert.Equal(new uint[] { 50123 }, _proxy.GetNetworkStatus().Select(s => s.SerialNumber));
+        }
+
+        [Fact]
         public void NodeInfosFallBackToTheNewestStatusArray()
         {
             var infos = ConnectEdited().GetAllNodeInfos();
@@ -116,9 +127,13 @@ namespace GarveVio.Proxy.Tests
             Assert.Equal(2, _proxy.RadioDutyCycleNormal.OnTimeSeconds);
             Assert.Equal(120, _proxy.RadioDutyCycleNormal.OffTimeSeconds);
             Assert.Equal((ushort)2000, Register(3635));
+            // Off times past 655.35 s do not fit the register's hundredths of a second.
+            _proxy.RadioDutyCycleNormal = new NetworkDutyCycle(2, 800);
+            Assert.Equal(120, _proxy.RadioDutyCycleNormal.OffTimeSeconds);
 
             _proxy.RadioDutyCycleDeploy = new NetworkDutyCycle(16, 100);
             _proxy.RadioDutyCycleDeploy = new NetworkDutyCycle(1, 0.5);
+            _proxy.RadioDutyCycleDeploy = new NetworkDutyCycle(1, 700);
             Assert.Equal(0.5, _proxy.RadioDutyCycleDeploy.OnTimeSeconds);
             Assert.Equal(179.5, _proxy.RadioDutyCycleDeploy.OffTimeSeconds);
         }
@@ -185,12 +200,15 @@ namespace GarveVio.Proxy.Tests
         }
 
         [Fact]
-        public void ArraysAreReadAcrossAFlashPageBoundary()
+        public void ArraysAreReadAcrossAFlashPageBoundaryAndTheEndOfFlash()
         {
             var datas = ConnectEdited().GetPartialRawDatas(4, 4094);
             Assert.Equal(new uint[] { 61001, 61002, 61003, 61001 }, datas.Select(d => d.SerialNumber));
             Assert.Equal(new byte[] { 0xD0, 0xD1, 0xD2, 0xD3 }, datas.Select(d => d.Code));
             Assert.Equal((ushort)0, Register(3607));
+            // The last array, then array 0.
+            datas = _proxy.GetPartialRawDatas(2, 1048575);
+            Assert.Equal(new uint[] { 61002, 61001 }, datas.Select(d => d.SerialNumber));
         }
 
         [Fact]

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using GarveVio.Proxy.DataFieldTypes;
+using GarveVio.Proxy.Exceptions;
 using GarveVio.Proxy.StorageClasses;
 using ProtocolHelper.DataFieldTypes;
 using Xunit;
@@ -108,6 +111,7 @@ namespace GarveVio.Proxy.Tests
             Assert.Equal(4u, proxy.ArrayNumber());
             Assert.Equal(5u, proxy.ArrayCountByNumber(0));
             Assert.Equal(2u, proxy.ArrayCountByNumber(3));
+            Assert.Equal(0u, proxy.ArrayCountByNumber(6));
 
             // Arrays 1 to 4: two from the first file, two from the second; times in UTC.
             var datas = proxy.GetPartialRawDatas(10, 1);
@@ -117,6 +121,49 @@ namespace GarveVio.Proxy.Tests
             Assert.Equal(DateTimeKind.Utc, datas[0].SampleTime.Kind);
             Assert.Equal("61002 D0 = 0, D1 = 0, D2 = 1, D3 = 1, D4 = 1, D5 = 1, D6 = 0, D7 = 0, D8 = 0, D9 = 0, ",
                 DataCommon.ReportPacketTypeCounts(datas));
+        }
+
+        [Fact]
+        public void AnArrayWithoutAValidTimeIsSkipped()
+        {
+            var ram = File.ReadAllBytes(_ram);
+            Word(ram, 3603, 60); // an hour east of UTC
+            File.WriteAllBytes(_ram, ram);
+            var file = Path.Combine(_folder, "50123_0.bin");
+            var bytes = File.ReadAllBytes(file);
+            bytes[2 * 32 + 11] = 0; // month 0 in array 2
+            File.WriteAllBytes(file, bytes);
+
+            var read = Task.Run(() => new SupervisorMemoryProxy(_ram).GetPartialRawDatas(10, 1));
+            Assert.True(read.Wait(10000));
+            Assert.Equal(new uint[] { 61002, 61004, 61005 }, read.Result.Select(d => d.SerialNumber));
+        }
+
+        [Fact]
+        public void AddressesAndArrayNumbersWrapToTheFirstArray()
+        {
+            var address = DataCommon.MaxAddress;
+            new SupervisorMemoryProxy(_ram).ModifyAddress(ref address, 1);
+            Assert.Equal(DataCommon.MinAddress, address);
+            DataCommon.ModifyAddress(ref address, -1);
+            Assert.Equal(DataCommon.MaxAddress, address);
+            DataCommon.IncrementAddress(ref address, 2);
+            Assert.Equal(DataCommon.MinAddress + 16, address);
+            var number = (uint)DataCommon.MaxDataPoints - 1;
+            DataCommon.IncrementArrayNumber(ref number, 1);
+            Assert.Equal(0u, number);
+        }
+
+        [Fact]
+        public void FieldsUnpackWhatTheyPackAndTellTheirLength()
+        {
+            var bytes = new FloatField(false) { Value = -0.034f }.AsBytes();
+            var field = new FloatField(false);
+            uint offset = 0;
+            field.UnPack(bytes, ref offset);
+            Assert.Equal(-0.034f, field.Value);
+            var data = new PartialRawData();
+            Assert.Equal((uint)data.AsBytes().Length, data.Length);
         }
 
         [Fact]
@@ -136,10 +183,12 @@ namespace GarveVio.Proxy.Tests
         }
 
         [Fact]
-        public void WrongSerialNumberThrowsAndMissingDumpDoesNotConnect()
+        public void WrongSerialNumberThrowsAndMissingDumpDoesNotConnectOrRead()
         {
             Assert.Throws<ArgumentException>(() => new SupervisorMemoryProxy(_ram, 50124));
-            Assert.False(new SupervisorMemoryProxy(Path.Combine(_folder, "50125_ram.bin")).Connect());
+            var missing = new SupervisorMemoryProxy(Path.Combine(_folder, "50125_ram.bin"));
+            Assert.False(missing.Connect());
+            Assert.Throws<CommunicationFailedException>(() => missing.ScanIntervalMinutes);
         }
     }
 }

@@ -87,10 +87,10 @@ namespace GarveVio.Proxy.DataFieldTypes
 			else
 			{
 				// converter doesn't know about weird Campbell byte order...
+				temp[0] = array[offset++];
+				temp[1] = array[offset++];
 				temp[2] = array[offset++];
 				temp[3] = array[offset++];
-				temp[0] = array[offset++];
-				temp[1] = array[offset++]; 
 			}
 			Value = BitConverter.ToSingle(temp, 0);
 		}

@@ -280,9 +280,11 @@ namespace GarveVio.Proxy.StorageClasses
         {
             set
             {
-                // The page is left at 0x6e0c after this write.
+                // Like RadioUsage, the write is made with page 0x6e0c and the page is set to 0
+                // afterwards.
                 Page = 0x6e0c /*28172*/;
                 _transport().WriteSingleRegister(Address, 3593, unchecked((short)value), 3, 500);
+                Page = 0x0000/*0*/;
                 _configuration.Value = value;
             }
             get
@@ -363,7 +365,7 @@ namespace GarveVio.Proxy.StorageClasses
             {
                 DebugHelper.LogCommMessage(string.Format("writing slottime {0}", value));
                 _transport().WriteSingleRegister(Address, 3592, unchecked((short)value), 3, 500);
-                _page.Value = value;
+                _nSlotTime.Value = value;
             }
         }
 

@@ -141,9 +141,7 @@ namespace GarveVio.Proxy.StorageClasses
             sb.AppendFormat("Frame Id:   {0}\n", _frameId.Value);
             foreach (var parameter in _atParameters)
             {
-                // The parameter text is used as a format string, so any brace in it would make
-                // AppendFormat throw.
-                sb.AppendFormat(parameter.ToString());
+                sb.Append(parameter.ToString());
             }
             return sb.ToString();
         }

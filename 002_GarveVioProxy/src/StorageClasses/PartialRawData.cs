@@ -21,7 +21,7 @@ namespace GarveVio.Proxy.StorageClasses
 
 		#region IDataField Interface
 
-		public uint Length { get; private set; }
+		public uint Length { get; private set; } = 32;
 
 		public bool BigEndian { get; set; }
 

@@ -49,10 +49,10 @@ namespace GarveVio.Proxy.Transport
     public enum GlobalRegister : UInt16
     {
         /// <summary>
-        /// FirstRegister is 0x0EE0, which is above every other member, whose values run from 0x0E00
-        /// to 0x0E17, so it does not mark the start of this block.
+        /// FirstRegister and FirmwareVersionMajor share the value 0x0E00, the start of this block,
+        /// which runs to 0x0E17.
         /// </summary>
-        FirstRegister = 0x0EE0,
+        FirstRegister = 0x0E00,
         FirmwareVersionMajor = 0x0E00,
         FirmwareVersionMinor = 0x0E01,
         FirmwareVersionBug = 0x0E02,
