@@ -24,7 +24,7 @@ namespace Modbus.Tests
             { new ReadHoldingRegistersQuery(1, 0, 10), "01030000000AC5CD" },
             { new ModbusRtuWriteSingleQuery(1, 0x0118, -2), "01060118FFFEC841" },
             {
-                new PresetLongRegisterQuery(1, 0x0E20, new LongDataField(Int32ByteOrder.ReverseSignificance) { Value = 0x11223344 }),
+                new PresetLongRegisterQuery(1, 0x0E20, new LongDataField(Int32ByteOrder.CDAB) { Value = 0x11223344 }),
                 "01100E20000204334411227ECF"
             },
             { new ReadInputRegistersQuery(0x11, 8, 1), "110400080001B298" },
@@ -44,7 +44,7 @@ namespace Modbus.Tests
             var sixRegisters = Bytes("01030C3344112200050006000700082A33");
             var query = new ReadHoldingRegistersQuery(1, 0x0E10, 6);
 
-            var longResponse = new ReadLongRegisterResponse(Int32ByteOrder.ReverseSignificance);
+            var longResponse = new ReadLongRegisterResponse(Int32ByteOrder.CDAB);
             Assert.True(longResponse.UnPack(sixRegisters, query), longResponse.LastError);
             Assert.Equal(0x11223344u, longResponse.Data.Value);
 

@@ -65,8 +65,8 @@ namespace ProtocolHelper.Tests
         [InlineData(Int32ByteOrder.ABCD, "40490FDB")]
         [InlineData(Int32ByteOrder.DCBA, "DB0F4940")]
         [InlineData(Int32ByteOrder.BADC, "4940DB0F")]
-        // CDAB and its aliases BigEndianByteSwap, TwoFourOneThree, ByteOrder2: low register first, each big-endian.
-        [InlineData(Int32ByteOrder.ReverseSignificance, "0FDB4049")]
+        // CDAB: low register first, each big-endian.
+        [InlineData(Int32ByteOrder.CDAB, "0FDB4049")]
         public void Int32OrdersOfLongAndFloat(Int32ByteOrder order, string wire)
         {
             Assert.Equal(0x40490FDBu, RoundTrip(new LongDataField(order) { Value = 0x40490FDB }, new LongDataField(order), wire).Value);

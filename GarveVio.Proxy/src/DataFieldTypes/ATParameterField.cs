@@ -9,7 +9,7 @@ namespace GarveVio.Proxy.DataFieldTypes
 	public class ATParameterField : IDataField
 	{
 		private readonly UInt16DataField _name = new UInt16DataField(true);
-		private readonly LongDataField _data = new LongDataField(Int32ByteOrder.BigEndianByteSwap);
+		private readonly LongDataField _data = new LongDataField(Int32ByteOrder.CDAB);
 
 		public ATParameterField()
 		{

@@ -53,7 +53,7 @@ namespace GarveVio.Proxy.StorageClasses
         private readonly UInt16DataField _firmwareVersionMajor = new UInt16DataField(true);
         private readonly UInt16DataField _firmwareVersionMinor = new UInt16DataField(true);
         private readonly UInt16DataField _radioUsage = new UInt16DataField(true);
-        private readonly LongDataField _oscFrequency = new LongDataField(Int32ByteOrder.TwoFourOneThree);
+        private readonly LongDataField _oscFrequency = new LongDataField(Int32ByteOrder.CDAB);
         private readonly FloatField _firstOrderCoefficient = new FloatField(true);
         private readonly UInt16DataField _sSlotTime = new UInt16DataField(true);
         private readonly UInt16DataField _nSlotTime = new UInt16DataField(true);
@@ -63,7 +63,7 @@ namespace GarveVio.Proxy.StorageClasses
         private readonly UInt16DataField _command = new UInt16DataField(true);
         private readonly UInt16DataField _channel = new UInt16DataField(true);
         private readonly UInt16DataField _rtcCalibration = new UInt16DataField(true);
-        private readonly LongDataField _serialNumber = new LongDataField(Int32ByteOrder.TwoFourOneThree);
+        private readonly LongDataField _serialNumber = new LongDataField(Int32ByteOrder.CDAB);
         private readonly UInt16DataField _modbusTimeout = new UInt16DataField(true);
         private readonly UInt16DataField _scanRateTemp = new UInt16DataField(true);
         private readonly Int16DataField _timeZoneOffsetMinutes = new Int16DataField(true);

@@ -40,18 +40,18 @@ namespace GarveVio.Proxy.StorageClasses
         /// moving a field shifts every field after it.
         /// </summary>
         readonly UInt16DataField _metaDataIndex = new UInt16DataField(true);
-        readonly LongDataField _readAddress = new LongDataField(Int32ByteOrder.ByteOrder2);
-        readonly LongDataField _writeAddress = new LongDataField(Int32ByteOrder.ByteOrder2);
-        readonly LongDataField _dataStartAddress = new LongDataField(Int32ByteOrder.ByteOrder2);
-        readonly LongDataField _dataCount = new LongDataField(Int32ByteOrder.ByteOrder2);
+        readonly LongDataField _readAddress = new LongDataField(Int32ByteOrder.CDAB);
+        readonly LongDataField _writeAddress = new LongDataField(Int32ByteOrder.CDAB);
+        readonly LongDataField _dataStartAddress = new LongDataField(Int32ByteOrder.CDAB);
+        readonly LongDataField _dataCount = new LongDataField(Int32ByteOrder.CDAB);
         readonly UInt16DataField _errorWriteAddress = new UInt16DataField(true);
         readonly UInt16DataField _errorReadAddress = new UInt16DataField(true);
         readonly UInt16DataField _errorCount = new UInt16DataField(true);
         readonly UInt16DataField _bootCount = new UInt16DataField(true);
         readonly UInt16DataField _metaWriteCount = new UInt16DataField(true);
         readonly UInt16DataField _scanRateMinutes = new UInt16DataField(true);
-        readonly LongDataField _modbusRead = new LongDataField(Int32ByteOrder.ByteOrder2);
-        readonly LongDataField _modbusWrite = new LongDataField(Int32ByteOrder.ByteOrder2);
+        readonly LongDataField _modbusRead = new LongDataField(Int32ByteOrder.CDAB);
+        readonly LongDataField _modbusWrite = new LongDataField(Int32ByteOrder.CDAB);
         readonly UInt16DataField _boostHigh = new UInt16DataField(true);
         readonly UInt16DataField _boostLow = new UInt16DataField(true);
         readonly UInt16DataField _warningPowerLevel = new UInt16DataField(true);
@@ -242,7 +242,7 @@ namespace GarveVio.Proxy.StorageClasses
             }
             set
             {
-                var temp = new LongDataField(Int32ByteOrder.ByteOrder2) {Value = value};
+                var temp = new LongDataField(Int32ByteOrder.CDAB) {Value = value};
                 var block = temp.AsBytes();
                 if (_transport.Invoke().WriteBlock(Address, 0x0E1F, block, 3, 500))
                     _dataCount.Value = value;

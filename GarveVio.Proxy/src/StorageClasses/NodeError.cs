@@ -16,7 +16,7 @@ namespace GarveVio.Proxy.StorageClasses
 		// node error data
 		private readonly ByteDataField _code = new ByteDataField();                            // byte
 		private readonly ByteDataField _index = new ByteDataField();                           // byte   
-		private readonly LongDataField _serialNumber = new LongDataField(Int32ByteOrder.BigEndianByteSwap); // unit32
+		private readonly LongDataField _serialNumber = new LongDataField(Int32ByteOrder.CDAB); // unit32
 		private readonly CaltetixDateTimeField _time = new CaltetixDateTimeField();
 		private readonly UInt16DataField _errorCode = new UInt16DataField(true);
 		private readonly UInt16DataField _batteryVoltage = new UInt16DataField(true);

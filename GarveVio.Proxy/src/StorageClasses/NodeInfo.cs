@@ -18,7 +18,7 @@ namespace GarveVio.Proxy.StorageClasses
 		private readonly ExtendedAddressField _radioMacAddress = new ExtendedAddressField(0);
 		private readonly ByteDataField _code = new ByteDataField();                             // byte
 		private readonly ByteDataField _index = new ByteDataField();                            // byte   
-		private readonly LongDataField _serialNumber = new LongDataField(Int32ByteOrder.BigEndianByteSwap);  // unit32
+		private readonly LongDataField _serialNumber = new LongDataField(Int32ByteOrder.CDAB);  // unit32
 		private readonly CaltetixDateTimeField _time = new CaltetixDateTimeField();
 		private readonly UInt16DataField _configuration = new UInt16DataField(true);             // base/super node, debug, etc
 		private readonly UInt16DataField _batteryVolts = new UInt16DataField(true);

@@ -42,7 +42,7 @@ namespace GarveVio.Proxy.StorageClasses
 			array[offset++] = Index;
 			array[offset++] = Code;
 
-			var serial = new LongDataField(Int32ByteOrder.BigEndianByteSwap) { Value = SerialNumber };
+			var serial = new LongDataField(Int32ByteOrder.CDAB) { Value = SerialNumber };
 			serial.Pack(array, ref offset);
 
 			var time = new CaltetixDateTimeField(SampleTime);
@@ -56,7 +56,7 @@ namespace GarveVio.Proxy.StorageClasses
 		{
 			var code = new ByteDataField();
 			var index = new ByteDataField();
-			var serial = new LongDataField(Int32ByteOrder.BigEndianByteSwap);
+			var serial = new LongDataField(Int32ByteOrder.CDAB);
 			var time = new CaltetixDateTimeField();
 
 			// mark the master and node code

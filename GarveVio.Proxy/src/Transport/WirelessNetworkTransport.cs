@@ -41,14 +41,14 @@ namespace GarveVio.Proxy.Transport
         {
             var query = new ReadLongRegisterQuery(nodeAddress, registerAddress);
             // 32-bit registers use reversed word significance on both reads and writes.
-            var response = new ReadLongRegisterResponse(Int32ByteOrder.ReverseSignificance);
+            var response = new ReadLongRegisterResponse(Int32ByteOrder.CDAB);
             SendAndReceive(query, response, tries, timeOutmS);
             return response.Data.Value;
         }
 
         public void WriteLongRegister(byte nodeAddress, ushort registerAddress, uint value, int tries = 3, int timeOutmS = 500)
         {
-            var data = new LongDataField(Int32ByteOrder.ReverseSignificance) { Value = value };
+            var data = new LongDataField(Int32ByteOrder.CDAB) { Value = value };
             var query = new PresetLongRegisterQuery(nodeAddress, registerAddress, data);
             var response = new PresetSingleRegisterResponse();
             SendAndReceive(query, response, tries, timeOutmS); 

@@ -26,14 +26,6 @@ namespace ProtocolHelper.DataFieldTypes
         ABCD = 0,
         DCBA = 1,
         BADC = 2,
-        CDAB = 3,
-        /// <summary>
-        /// Names used by GarveVio.Proxy for a 32-bit value sent low register first, each register
-        /// big-endian: the CDAB order.
-        /// </summary>
-        BigEndianByteSwap = CDAB,
-        TwoFourOneThree = CDAB,
-        ByteOrder2 = CDAB,
-        ReverseSignificance = CDAB
+        CDAB = 3
     };
 }
