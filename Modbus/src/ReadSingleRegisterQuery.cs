@@ -3,7 +3,7 @@ namespace Modbus {
         /// <summary>
         /// Same query with the register count fixed at one.
         /// </summary>
-        public ReadSingleRegisterQuery(byte address, ushort parameterAddress) : base(address, parameterAddress, (ushort)1) {
+        public ReadSingleRegisterQuery(byte address, ushort parameterAddress) : base(address, parameterAddress, 1) {
         }
     }
 }

@@ -42,7 +42,7 @@ namespace ProtocolHelper
                 {
                     uint width = ((BitfieldLengthAttribute)attrs[0]).Length;
                     long mask = 0;
-                    for (int i = 0; i < (long)width; i++)
+                    for (int i = 0; i < width; i++)
                         mask |= (long)1 << i;
 
                     union |= ((UInt32)field.GetValue(t) & mask) << shift;
@@ -69,8 +69,8 @@ namespace ProtocolHelper
                 {
                     UInt16 width = (UInt16)(((BitfieldLengthAttribute)attrs[0]).Length);
                     UInt16 mask = 0;
-                    for (int i = 0; i < (long)width; i++)
-                        mask |= (UInt16)((UInt16)1 << i);
+                    for (int i = 0; i < width; i++)
+                        mask |= (UInt16)(1 << i);
 
                     union |= (ushort)(((UInt16)(field.GetValue(t)) & mask) << shift);
                     shift += width;

@@ -117,7 +117,7 @@ namespace GarveVio.Proxy.Tests
             _proxy.Mode = OperationalMode.Normal;
             Assert.Equal((ushort)0x1008, Register(3596));
             Assert.Throws<ArgumentException>(() => _proxy.Mode = OperationalMode.Unknown);
-            Assert.Equal((ushort)0, Register(3607));
+            Assert.Equal((ushort)0, Register(ModbusSlave.PageRegister));
         }
 
         [Fact]
@@ -196,7 +196,7 @@ namespace GarveVio.Proxy.Tests
             Assert.Equal(61003u, datas[38].SerialNumber);
             Assert.Equal(770, datas[9].Version);
             Assert.Equal(new DateTime(2024, 3, 18, 8, 15, 0, DateTimeKind.Utc), datas[39].SampleTime);
-            Assert.Equal((ushort)0, Register(3607));
+            Assert.Equal((ushort)0, Register(ModbusSlave.PageRegister));
         }
 
         [Fact]
@@ -205,7 +205,7 @@ namespace GarveVio.Proxy.Tests
             var datas = ConnectEdited().GetPartialRawDatas(4, 4094);
             Assert.Equal(new uint[] { 61001, 61002, 61003, 61001 }, datas.Select(d => d.SerialNumber));
             Assert.Equal(new byte[] { 0xD0, 0xD1, 0xD2, 0xD3 }, datas.Select(d => d.Code));
-            Assert.Equal((ushort)0, Register(3607));
+            Assert.Equal((ushort)0, Register(ModbusSlave.PageRegister));
             // The last array, then array 0.
             datas = _proxy.GetPartialRawDatas(2, 1048575);
             Assert.Equal(new uint[] { 61002, 61001 }, datas.Select(d => d.SerialNumber));

@@ -146,8 +146,6 @@ namespace AddressableStrings.AddressableStringReader.View
         {
             // Resistance and temperature share this precision.
             int precDigs = Math.Max(1, _precDigs);
-            System.Windows.PropertyPath path = null;
-
             // Setting CellTemplate is what gives right-aligned text. DisplayMemberBinding must
             // stay unset here, because when set it takes precedence over CellTemplate.
             myGridView.Columns.Add(new GridViewColumn()
@@ -156,7 +154,7 @@ namespace AddressableStrings.AddressableStringReader.View
                 Width = 80,
                 CellTemplate = GetDataTemplate($"StringReadings[{idx}].Ohms", $"{{0:F{precDigs}}}")
             });
-            path = new System.Windows.PropertyPath($"StringReadings[{idx}].Degrees");
+            var path = new System.Windows.PropertyPath($"StringReadings[{idx}].Degrees");
             myGridView.Columns.Add(new GridViewColumn()
             {
                 DisplayMemberBinding = new CultureAwareBinding() { Path = path, StringFormat = $"{{0:F{precDigs}}}" },
@@ -198,26 +196,26 @@ namespace AddressableStrings.AddressableStringReader.View
             // SelectedSensors.
             int idx = 0;
 
-            foreach (byte col in _myModel.SelectedSensors)
+            foreach (byte address in _myModel.SelectedSensors)
                 {
 
                     // SensorHash maps the sensor address to its position in Nodes.
-                    int sensorIdx = _myModel.SensorHash[col];
+                    int sensorIdx = _myModel.SensorHash[address];
                     if (_myModel.Nodes[sensorIdx].NodeType == "6150E")
                     {
-                        AddMemsColumns(col, idx, myGridView);
+                        AddMemsColumns(address, idx, myGridView);
                     }
                     else if (_myModel.Nodes[sensorIdx].NodeType == "3810B")
                     {
-                        AddTempColumns(col, idx, myGridView);
+                        AddTempColumns(address, idx, myGridView);
                     }
                     else if (_myModel.Nodes[sensorIdx].NodeType == "3810A")
                     {
-                        AddThermColumns(col, idx, myGridView);
+                        AddThermColumns(address, idx, myGridView);
                     }
                     else if (_myModel.Nodes[sensorIdx].NodeType == "8020-30")
                     {
-                        AddVwColumns(col, idx, myGridView);
+                        AddVwColumns(address, idx, myGridView);
                     }
                     // This runs for every sensor, including types that add no columns, so later
                     // sensors keep their matching reading index.

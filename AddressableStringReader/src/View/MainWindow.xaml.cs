@@ -162,7 +162,7 @@ namespace AddressableStrings.AddressableStringReader.View {
     /// <summary>
     /// The old node model is unsubscribed first so a replaced model no longer drives SetLastRow.
     /// </summary>
-    private void InitContent(bool isHomogenous=true) {
+    private void InitContent(bool checkTempFile=true) {
       if (_nodeModel != null) {
         _nodeModel.PropertyChanged -= NodeModel_PropertyChanged;
       }
@@ -190,7 +190,7 @@ namespace AddressableStrings.AddressableStringReader.View {
       myContent.Content = _currentPage;
       _nodeModel.PropertyChanged += NodeModel_PropertyChanged;
       _currentPage.IsVisibleChanged += currentPage_IsVisibleChanged;
-      if(isHomogenous) {
+      if(checkTempFile) {
         CheckForTempFile();
       }
     }
@@ -302,7 +302,7 @@ namespace AddressableStrings.AddressableStringReader.View {
 
       var addressTyped = ((ComboBox)sender).Text;
       if (_viewModel.CheckAddresses(addressTyped)) {
-        Settings.Default["ADDR_SEARCH"] = ((ComboBox)sender).Text;
+        Settings.Default["ADDR_SEARCH"] = addressTyped;
         Settings.Default.Save();
         Settings.Default.Reload();
       }
@@ -375,9 +375,7 @@ namespace AddressableStrings.AddressableStringReader.View {
         return;
       }
       _currentPage.IsVisibleChanged -= currentPage_IsVisibleChanged;
-      var listPg = new ListViewPage(_viewModel, _nodeModel.DigsPrec);
-      _currentPage = null;
-      _currentPage = listPg;
+      _currentPage = new ListViewPage(_viewModel, _nodeModel.DigsPrec);
       _currentPage.IsVisibleChanged += currentPage_IsVisibleChanged;      
     }
 
@@ -408,12 +406,11 @@ namespace AddressableStrings.AddressableStringReader.View {
           // Seconds are turned into milliseconds. "5" gives 5000 ms. The floor is the larger of
           // 2000 ms and MinReadInterval. With MinReadInterval 2500 the floor is 2500 ms, and the
           // message shows it rounded up to whole seconds, 3.
-          interval = checked((int)int.Parse(_viewModel.SampleInterval) * 1000);
+          interval = checked(int.Parse(_viewModel.SampleInterval) * 1000);
         } catch (Exception ex) when (ex is FormatException || ex is OverflowException) {
           error = true;
         }
-        var minReadInterval = _viewModel.MinReadInterval;
-        minReadInterval = Math.Max(2000, minReadInterval);
+        var minReadInterval = Math.Max(2000, _viewModel.MinReadInterval);
         if (error || interval < minReadInterval) {
           MessageBox.Show(String.Format("Please enter an integer interval value >= to {0}", (minReadInterval + 999)/1000),
                           "Illegal interval!", MessageBoxButton.OK,
@@ -520,7 +517,6 @@ namespace AddressableStrings.AddressableStringReader.View {
           }
           break;
         case "Recording":
-          bool isRecording = _viewModel.Recording;
           break;
         // Ignored until init is done or while empty. Readings of the previous selection are
         // offered for saving and cleared before switching.

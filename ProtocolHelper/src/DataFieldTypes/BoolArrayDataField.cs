@@ -34,7 +34,7 @@ namespace ProtocolHelper.DataFieldTypes
         /// </summary>
         public override void Pack(Byte[] array, ref uint offset)
         {
-            var vc = Value;
+            var flags = Value;
             var start = offset;
             for (var i = Length + offset; offset < i; offset++)
             {
@@ -42,7 +42,7 @@ namespace ProtocolHelper.DataFieldTypes
                 for (Byte j = 0; j < 8; j++)
                 {
                     var index = (offset - start) * 8 + j;
-                    if (index < vc.Length && vc[index]) b |= (Byte)(1 << j);
+                    if (index < flags.Length && flags[index]) b |= (Byte)(1 << j);
                 }
                 array[offset] = b;
             }

@@ -41,9 +41,7 @@ namespace ProtocolHelper.DataFieldTypes
         /// </summary>
         public override void UnPack(Byte[] array, ref uint offset)
         {
-            var offset_int = (int)offset;
-
-            Buffer.BlockCopy(array, offset_int, Value, 0, Value.Length);
+            Buffer.BlockCopy(array, (int)offset, Value, 0, Value.Length);
             offset += (uint)Value.Length;
         }
 

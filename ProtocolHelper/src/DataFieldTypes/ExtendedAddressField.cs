@@ -41,11 +41,11 @@ namespace ProtocolHelper.DataFieldTypes
         /// </summary>
         private void FieldsToValue()
         {
-            ulong number = (ushort)_addressMsw.Value;
+            ulong number = _addressMsw.Value;
             Value = number << 48;
-            number = (ushort)_address2.Value;
+            number = _address2.Value;
             Value += number << 32;
-            number = (ushort)_address1.Value;
+            number = _address1.Value;
             Value += number << 16;
             Value += _addressLsw.Value;
         }

@@ -25,7 +25,7 @@ namespace ProtocolHelper.DataFieldTypes
             get { return 4; }
         }
 
-        private byte IndexFromValue(ByteOrder index)
+        private byte ByteFromValue(ByteOrder index)
         {
             // Refreshes the byte buffer from Value on every call, so Pack always reflects the
             // current Value.
@@ -62,7 +62,7 @@ namespace ProtocolHelper.DataFieldTypes
         {
             foreach (var i in GetByteOrder())
             {
-                array[offset++] = IndexFromValue(i);
+                array[offset++] = ByteFromValue(i);
             }
         }
 

@@ -22,7 +22,7 @@ namespace ProtocolHelper.DataFieldTypes
             get { return 4; }
         }
 
-        private byte IndexFromValue(ByteOrder index)
+        private byte ByteFromValue(ByteOrder index)
         {
             // The letter value picks the shift, e.g. ByteOrder.C takes bits 8 to 15.
             return (byte)((Value >> (8 * (int)index)) & 0xFF);
@@ -59,7 +59,7 @@ namespace ProtocolHelper.DataFieldTypes
         {
             foreach (var index in GetByteOrder())
             {
-                array[offset++] = IndexFromValue(index);
+                array[offset++] = ByteFromValue(index);
             }
         }
 

@@ -69,9 +69,8 @@ namespace ProtocolHelper.DataFieldTypes
 
         public void UnPack(byte[] array, ref uint offset)
         {
-            var index = (int) offset;
             // BlockCopy throws if fewer than three bytes remain after offset.
-            Buffer.BlockCopy(array, index, _value.Value, 0, _value.Value.Length);
+            Buffer.BlockCopy(array, (int) offset, _value.Value, 0, _value.Value.Length);
             offset += _value.Length;   
         }
     }

@@ -26,7 +26,7 @@ namespace ProtocolHelper.Serial
         /// The lock is static, so only one exchange runs at a time across all serial port instances
         /// in the process.
         /// </summary>
-        private static readonly Object MSyncLock = new object();
+        private static readonly Object SyncLock = new object();
         private static int _instanceCount;
 
         string IPortManager.PortName
@@ -61,7 +61,7 @@ namespace ProtocolHelper.Serial
         /// </summary>
         public Byte[] SendAndReceive(byte[] data, PredicateDelegate finishedCriteria, int tries, int timeOutmS)
         {
-            lock (MSyncLock)
+            lock (SyncLock)
             {
                 var response = new byte[256];
 

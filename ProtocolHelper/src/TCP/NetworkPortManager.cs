@@ -19,7 +19,7 @@ namespace ProtocolHelper.TCP
         /// The lock is per instance. Exchanges on one instance run one at a time, but separate
         /// instances do not block each other.
         /// </summary>
-        private readonly object _mSyncLock = new object();
+        private readonly object _syncLock = new object();
         private Socket _serverSocket;
         private SerialPortManager.PredicateDelegate _finishedRead;
         /// <summary>
@@ -92,7 +92,7 @@ namespace ProtocolHelper.TCP
         /// </summary>
         public byte[] SendAndReceive(byte[] data, SerialPortManager.PredicateDelegate finishedCriteria, int tries, int timeOutmS)
         {
-            lock (_mSyncLock)
+            lock (_syncLock)
             {
                 // Stored in fields because the retried delegate takes no arguments.
                 _finishedRead = finishedCriteria;

@@ -80,8 +80,7 @@ namespace ProtocolHelper.TCP
         {
             DebugHelper.LogCommData("NetworkPort ", data, true);
 
-            var bytesToSend = data;
-            _writer.Write(bytesToSend, 0, bytesToSend.Length);
+            _writer.Write(data, 0, data.Length);
             _writer.Flush();
         }
 
