@@ -85,7 +85,7 @@ namespace GarveVio.Proxy
                 var filesize = (int) reader.BaseStream.Length;
                 // Array numbers are relative to the start of this file, at 32 bytes per array; for
                 // example array 3 starts at byte 96.
-                var filepos = (int) arrayNumber*32;
+                var filepos = (int) arrayNumber*(int)DataByteWidth;
                 if (filepos + count > filesize)
                 {
                     count = (uint) (filesize - filepos);
@@ -210,18 +210,18 @@ namespace GarveVio.Proxy
         {
             if (dataList.Count == 0) return null;
             var packageReport = new StringBuilder(dataList.FirstOrDefault()?.SerialNumber + " ");
-            var dataRef = new uint[10];
+            var codeCounts = new uint[10];
             foreach (var x in dataList)
             {
                 // Codes are expected in 0xD0 to 0xD9; any other code indexes outside the ten
                 // counters and throws.
-                dataRef[x.Code - 0xd0]++;
+                codeCounts[x.Code - 0xd0]++;
             }
-            byte prepCode = 0xd0;
-            foreach (var c in dataRef)
+            byte code = 0xd0;
+            foreach (var c in codeCounts)
             {
-                packageReport.Append($"{prepCode:X2} = {c}, ");
-                prepCode += 1;
+                packageReport.Append($"{code:X2} = {c}, ");
+                code += 1;
             }
             return packageReport.ToString();
         }

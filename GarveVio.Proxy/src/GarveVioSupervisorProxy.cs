@@ -49,12 +49,10 @@ namespace GarveVio.Proxy
         {
             try
             {
-                uint serial = GlobalData.SerialNumber;
+                _ = GlobalData.SerialNumber;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string getMsg = ex.Message;
-
             }
 
         }
@@ -105,7 +103,7 @@ namespace GarveVio.Proxy
         /// </summary>
         private NodeStatus ReadDeviceInfo(NodeInfoLocation location)
         {
-            NodeInfoQuery query = new NodeInfoQuery(1, location.RegisterAddress);
+            NodeInfoQuery query = new NodeInfoQuery(ModbusAddress, location.RegisterAddress);
             NodeInfoResponse response = new NodeInfoResponse(new NodeInfo());
             NodeStatus node = null;
             try
@@ -119,7 +117,7 @@ namespace GarveVio.Proxy
             }
 
             // A node that shows up in two slots is listed once, keyed by serial number.
-            if (  GetNodeList.All(id => id.SerialNumber != response.NodeInformation.SerialNumber) )
+            if (  GetNodeList.All(status => status.SerialNumber != response.NodeInformation.SerialNumber) )
                 {
                     // InfoLocation gets its own copy because the caller keeps changing Index on
                     // the object it passed.
@@ -151,7 +149,7 @@ namespace GarveVio.Proxy
         {
             get {
                 const ushort address = 0x2032;
-                short mode = Transport.ReadSingleRegister(1, address, 1, 300);
+                short mode = Transport.ReadSingleRegister(ModbusAddress, address, 1, 300);
 
                 switch (mode)
                 {
@@ -239,7 +237,7 @@ namespace GarveVio.Proxy
 
         public ushort GetChannelNumber()
         {
-            return (ushort)GlobalData.Channel;
+            return GlobalData.Channel;
         }
 
         /// <summary>
@@ -265,7 +263,7 @@ namespace GarveVio.Proxy
                 {
                     // Both writes use minutes * 60 (30 min becomes 1800) and happen inside one
                     // unprotected window.
-                    Transport.WriteSingleRegister(1, 3631, (short) (value*60), 3, 200);
+                    Transport.WriteSingleRegister(ModbusAddress, (ushort)MetaRegister.DeployTimeout, (short) (value*60), 3, 200);
                     MetaData.DeployPeriodSeconds = (ushort) (value * 60);
                 });
             }
@@ -329,7 +327,7 @@ namespace GarveVio.Proxy
         /// </summary>
         private NodeInfo ReadNodeInfo(NodeInfoLocation location)
         {
-            NodeInfoQuery query = new NodeInfoQuery(1, location.RegisterAddress);
+            NodeInfoQuery query = new NodeInfoQuery(ModbusAddress, location.RegisterAddress);
             NodeInfoResponse response = new NodeInfoResponse(new NodeInfo());
 
             Transport.SendAndReceive(query, response);

@@ -1,4 +1,6 @@
 using System;
+using GarveVio.Proxy.StorageClasses;
+using GarveVio.Proxy.Transport;
 
 namespace GarveVio.Proxy
 {
@@ -15,6 +17,6 @@ namespace GarveVio.Proxy
         /// <summary>
         /// Records are 20 registers apart, starting at 3709, so index 2 is at 3749.
         /// </summary>
-        public ushort RegisterAddress => (ushort)( (3709 ) +  (Index * 20)   );
+        public ushort RegisterAddress => (ushort)( ((int)ExtRegister.FirstNodeInfo ) +  (Index * NodeInfo.RegisterCount)   );
     }
 }

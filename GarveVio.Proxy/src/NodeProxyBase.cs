@@ -62,10 +62,8 @@ namespace GarveVio.Proxy
             {
                 MetaInfo = new MetaInfo(GetCurrentTransport, ModbusAddress);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string getMsg = ex.Message;
-
             }
         }
 
@@ -111,7 +109,7 @@ namespace GarveVio.Proxy
         /// </summary>
         private void ProtectFlash( bool protect)
         {
-            Page = protect ? (ushort)0 : (ushort)0x6e0c;
+            Page = protect ? (ushort)0 : MemoryKey;
         }
 
         /// <summary>
@@ -150,7 +148,7 @@ namespace GarveVio.Proxy
                 if (CommonData == null)
                 {
                     Page = 0;
-                    CommonDataQuery query = new CommonDataQuery(1);
+                    CommonDataQuery query = new CommonDataQuery(ModbusAddress);
                     CommonDataResponse response = new CommonDataResponse(new CommonData());
                     Transport.SendAndReceive(query, response);
                     CommonData = response.Data;
@@ -246,7 +244,7 @@ namespace GarveVio.Proxy
                 // Stored both in GlobalData and in MetaData. Only the MetaData write needs the
                 // unprotected window.
                 GlobalData.ScanRate = (ushort) value;
-                ushort oldAlarm = MetaData.ScanRate;
+                _ = MetaData.ScanRate;
 
                 WriteProtectedMemory(() =>
                 {
@@ -276,7 +274,7 @@ namespace GarveVio.Proxy
             MemoryAddress readAddress = MetaData.StartAddress;
             MemoryAddress writeAddress = MetaData.WriteAddress;
             // Readings are 16 registers each, so a 0x400-register span counts as 64 readings.
-            uint dataCount = (uint)((writeAddress.Address - readAddress.Address ) / 16);
+            uint dataCount = (writeAddress.Address - readAddress.Address ) / DataCommon.DataRegisterWidth;
             // Nothing is changed unless the user answers Yes.
             MessageBoxResult result = MessageBox.Show($"{dataCount} readings on {SerialNumber}", "Ignore Old Data?", MessageBoxButton.YesNoCancel);
             if (result != MessageBoxResult.Yes)
@@ -284,13 +282,13 @@ namespace GarveVio.Proxy
 
             WriteProtectedMemory(() =>
             {
-                Transport.WriteLongRegister(1, 3613, writeAddress.Address);
+                Transport.WriteLongRegister(ModbusAddress, (ushort)MetaRegister.DataStartAddressLsw, writeAddress.Address);
             });
 
             Debug.Write(MetaData.ToString());
             WriteProtectedMemory(() =>
             {
-                Transport.WriteLongRegister(1, 3613, writeAddress.Address);
+                Transport.WriteLongRegister(ModbusAddress, (ushort)MetaRegister.DataStartAddressLsw, writeAddress.Address);
             });
 
             Debug.Write(MetaData.ToString());
@@ -321,7 +319,7 @@ namespace GarveVio.Proxy
         public uint ArrayNumber()
         {
             // Arrays are 16 bytes each from 0x40000, so a write address of 0x40100 means array 16.
-            return (WriteAddress.Address - 0x40000) / 16;
+            return (WriteAddress.Address - DataCommon.MinAddress) / DataCommon.DataRegisterWidth;
         }
 
         public uint FirstArrayNumberAvailable()
@@ -334,7 +332,7 @@ namespace GarveVio.Proxy
             // The count is only valid with Page at 0. The page register is read back, and any
             // other value is logged and thrown.
             GlobalData.Page = 0;
-            short value = Transport.ReadSingleRegister(1, 3607, 3, 500);
+            short value = Transport.ReadSingleRegister(ModbusAddress, (ushort)GlobalRegister.Page, 3, 500);
             if (value != 0)
             {
                 string message = $"Page mismatch, is {value} when it should be zero (0)";
@@ -342,13 +340,13 @@ namespace GarveVio.Proxy
                 throw new ApplicationException(message);
             }
 
-            MemoryAddress lastAfterAddr = WriteAddress;
-            MemoryAddress writeP = new MemoryAddress(startAddress);
+            MemoryAddress writeAddr = WriteAddress;
+            MemoryAddress startAddr = new MemoryAddress(startAddress);
             // Handles a write pointer below the start: start 0xFFFFF0 and write 0x10 give a diff
             // of 0x20, which is 2 arrays.
-            uint diff = (lastAfterAddr.Address >= writeP.Address) ?
-                lastAfterAddr.Address - writeP.Address : 0x1000000 - (writeP.Address - lastAfterAddr.Address);
-            return (diff)/ 16u;
+            uint diff = (writeAddr.Address >= startAddr.Address) ?
+                writeAddr.Address - startAddr.Address : DataCommon.MaxFlashRegisters - (startAddr.Address - writeAddr.Address);
+            return (diff)/ DataCommon.DataRegisterWidth;
         }
 
         public List<PartialRawData> GetPartialRawDatas(uint arrayCount, uint startArrayNumber)
@@ -362,32 +360,32 @@ namespace GarveVio.Proxy
 
         MemoryAddress ArrayNumberToMemoryAddress( uint arrayNumber)
         {
-            if ( arrayNumber >= 1048576)
+            if ( arrayNumber >= DataCommon.MaxDataPoints)
             { 
-                throw new ArgumentOutOfRangeException(nameof(arrayNumber), $"maximum array number is {1048576-1}");
+                throw new ArgumentOutOfRangeException(nameof(arrayNumber), $"maximum array number is {DataCommon.MaxDataPoints-1}");
             }
             // Array n lives at 0x40000 + 16n.
-            return new MemoryAddress(0x40000u+(arrayNumber*16u));
+            return new MemoryAddress(DataCommon.MinAddress+(arrayNumber*DataCommon.DataRegisterWidth));
         }
 
         List<byte> ReadRawArrays( uint arrayCount, uint startArrayNumber)
         {
-            if (arrayCount > 1048576 || startArrayNumber >= 1048576)
+            if (arrayCount > DataCommon.MaxDataPoints || startArrayNumber >= DataCommon.MaxDataPoints)
             {
-                throw new ArgumentOutOfRangeException(nameof(startArrayNumber), $"maximum values for arrayCount is {1048576} and {1048576-1} for array number");
+                throw new ArgumentOutOfRangeException(nameof(startArrayNumber), $"maximum values for arrayCount is {DataCommon.MaxDataPoints} and {DataCommon.MaxDataPoints-1} for array number");
             }
 
             List<byte> results = new List<byte>();
             MemoryAddress readAddr = ArrayNumberToMemoryAddress(startArrayNumber);
             uint end = startArrayNumber + arrayCount;
-            MemoryAddress write = new MemoryAddress(0x40000u + (((end > 1048576) ? 1048576 : end) * 16u));
+            MemoryAddress write = new MemoryAddress(DataCommon.MinAddress + (((end > DataCommon.MaxDataPoints) ? DataCommon.MaxDataPoints : end) * DataCommon.DataRegisterWidth));
 
             results.AddRange(ReadBlock( readAddr, write));
 
-            if (end > 1048576)
+            if (end > DataCommon.MaxDataPoints)
             {
                 readAddr = ArrayNumberToMemoryAddress(0);
-                write = ArrayNumberToMemoryAddress(end - 1048576);
+                write = ArrayNumberToMemoryAddress(end - DataCommon.MaxDataPoints);
                 results.AddRange(ReadBlock(readAddr, write));
             }
             return results;
@@ -416,7 +414,7 @@ namespace GarveVio.Proxy
                     do
                     {
                         uint difference = end.Address > start.Address ?
-                            end.Address - start.Address : 0x1000000 - (start.Address - end.Address);
+                            end.Address - start.Address : DataCommon.MaxFlashRegisters - (start.Address - end.Address);
 
                         // check for page wrap
                         if (currentPage != start.Page)
@@ -430,7 +428,7 @@ namespace GarveVio.Proxy
 
                         // A request never runs past offset 0xFFFF, so it ends at the page boundary
                         // and the next loop switches page.
-                        ReadHoldingRegistersQuery query = new ReadHoldingRegistersQuery(1, start.Offset, (ushort)difference);
+                        ReadHoldingRegistersQuery query = new ReadHoldingRegistersQuery(ModbusAddress, start.Offset, (ushort)difference);
                         ModbusGenericReadBlockResponse response = new ModbusGenericReadBlockResponse((ushort)difference);
                         Transport.SendAndReceive(query, response, 3, 1000);
                         bytes.AddRange(response.Bytes);
@@ -478,13 +476,13 @@ namespace GarveVio.Proxy
         {
             ushort count = ErrorCount;
             // Error records are 11 units each from 0x3600, so a count of 3 ends at 0x3621.
-            uint endAddress = 0x3600 + (count*11U);
+            uint endAddress = (uint)ExtRegister.FirstErrorArray + (count*NodeError.RegisterCount);
             List<INodeError> result = new List<INodeError>();
 
             List<byte> bytes = new List<byte>();
             if (count <= 0)
                 return result;
-            bytes.AddRange(ReadBlock( 0x3600U, endAddress));
+            bytes.AddRange(ReadBlock( (uint)ExtRegister.FirstErrorArray, endAddress));
             uint index = 0;
             do
             {
@@ -521,7 +519,7 @@ namespace GarveVio.Proxy
         /// </summary>
         public  bool Connect()
         {
-            WirelessNetworkTransport test = Transport;
+            _ = Transport;
             return true;
         }
 
@@ -573,7 +571,7 @@ namespace GarveVio.Proxy
             while ((DateTime.Now - start).TotalSeconds < 20)
             {
                 Thread.Sleep(5000);
-                if (before != Transport.ReadSingleRegister(1, 0x0E18, 3, 500))
+                if (before != Transport.ReadSingleRegister(ModbusAddress, (ushort)MetaRegister.MetaDataIndex, 3, 500))
                     break;
             }
         }

@@ -37,15 +37,15 @@ namespace GarveVio.Proxy
             }
             else
             {
-                var test = JObject.Parse(JsonConvert.SerializeObject(query, serializerSettings));
+                var parsed = JObject.Parse(JsonConvert.SerializeObject(query, serializerSettings));
                 // Omitting parameters requires the query to serialize with a "params" object
                 // holding each named property; otherwise this throws.
-                var paramarators = (JObject)test["params"];
+                var parameters = (JObject)parsed["params"];
                 foreach (var prop in omitParameters)
                 {
-                    paramarators.Property(prop).Remove();
+                    parameters.Property(prop).Remove();
                 }
-                serial = test.ToString();
+                serial = parsed.ToString();
             }
 
             // Only the first 200 characters are logged to keep verbose logs short.

@@ -75,10 +75,10 @@ namespace GarveVio.Proxy
                     {
                         var table = new GlobalInfo();
                         var dataBlock = DataCommon.ReadDataBlockFromFile(_path, 0, table.LengthBytes());
-                        uint data = 0;
+                        uint offset = 0;
                         foreach (IDataField field in table.GlobalDataList)
                         {
-                            field.UnPack(dataBlock, ref data);
+                            field.UnPack(dataBlock, ref offset);
                         }
                         _globalTable = table;
                     }
@@ -103,10 +103,10 @@ namespace GarveVio.Proxy
                         var meta = new MetaInfo();
                         // Meta info starts at byte 48 of the dump.
                         var dataBlock = DataCommon.ReadDataBlockFromFile(_path, 48, meta.LengthBytes());
-                        uint data = 0;
+                        uint offset = 0;
                         foreach (IDataField field in meta.MetaDataList)
                         {
-                            field.UnPack(dataBlock, ref data);
+                            field.UnPack(dataBlock, ref offset);
                         }
                         _metaInfo = meta;
                     }
@@ -129,15 +129,15 @@ namespace GarveVio.Proxy
         {
             get
             {
-                // The normal duty cycle is two big-endian 16-bit values at byte 100: temperature
-                // in hundredths and duration in thousandths.
+                // The normal duty cycle is two big-endian 16-bit values at byte 100: the off time
+                // in hundredths and the on time in thousandths of a second.
                 var raw = DataCommon.ReadDataBlockFromFile(_path, 100, 4);
-                var temperature = new UInt16DataField(true);
-                var duration = new UInt16DataField(true);
+                var offTime = new UInt16DataField(true);
+                var onTime = new UInt16DataField(true);
                 uint index = 0;
-                temperature.UnPack(raw, ref index);
-                duration.UnPack(raw, ref index);
-                return new NetworkDutyCycle(duration.Value / 1000.0, temperature.Value / 100.0);
+                offTime.UnPack(raw, ref index);
+                onTime.UnPack(raw, ref index);
+                return new NetworkDutyCycle(onTime.Value / 1000.0, offTime.Value / 100.0);
             }
             set { } // discard
         }
@@ -148,12 +148,12 @@ namespace GarveVio.Proxy
             {
                 // Same layout as the normal duty cycle, but at byte 96.
                 var raw = DataCommon.ReadDataBlockFromFile(_path, 96, 4);
-                var temperature = new UInt16DataField(true);
-                var duration = new UInt16DataField(true);
+                var offTime = new UInt16DataField(true);
+                var onTime = new UInt16DataField(true);
                 uint index = 0;
-                temperature.UnPack(raw, ref index);
-                duration.UnPack(raw, ref index);
-                return new NetworkDutyCycle(duration.Value / 1000.0, temperature.Value / 100.0);
+                offTime.UnPack(raw, ref index);
+                onTime.UnPack(raw, ref index);
+                return new NetworkDutyCycle(onTime.Value / 1000.0, offTime.Value / 100.0);
             }
             set { } // discard
         }

@@ -1,4 +1,5 @@
 using GarveVio.Proxy.StorageClasses;
+using GarveVio.Proxy.Transport;
 using Modbus;
 using ProtocolHelper.DataFieldTypes;
 
@@ -10,7 +11,7 @@ namespace GarveVio.Proxy.Messages
 		/// Reads 6 registers from address 3703.
 		/// </summary>
 		public CommonDataQuery(byte address) : 
-			base(address, 3703, 6)
+			base(address, (ushort)CurrentDataTable.FirstRegister, 6)
 		{
 		}
 

@@ -1,4 +1,5 @@
 using GarveVio.Proxy.StorageClasses;
+using GarveVio.Proxy.Transport;
 using Modbus;
 
 namespace GarveVio.Proxy.Messages
@@ -9,7 +10,7 @@ namespace GarveVio.Proxy.Messages
 		/// Reads 24 registers from address 3584.
 		/// </summary>
 		public GlobalDataQuery(byte address) : 
-			base(address, 3584, 24)
+			base(address, (ushort)GlobalRegister.FirstRegister, 24)
 		{
 		}
 	}

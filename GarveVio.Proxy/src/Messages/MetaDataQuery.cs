@@ -1,5 +1,6 @@
 using Modbus;
 using GarveVio.Proxy.StorageClasses;
+using GarveVio.Proxy.Transport;
 
 namespace GarveVio.Proxy.Messages
 {
@@ -9,7 +10,7 @@ namespace GarveVio.Proxy.Messages
 		/// Reads 32 registers from address 3608.
 		/// </summary>
 		public MetaDataQuery(byte address) : 
-			base(address, 3608, 32)
+			base(address, (ushort)MetaRegister.FirstRegister, 32)
 		{
 		}
 	}

@@ -1,4 +1,5 @@
 using GarveVio.Proxy.StorageClasses;
+using GarveVio.Proxy.Transport;
 using Modbus;
 
 namespace GarveVio.Proxy.Messages
@@ -8,7 +9,7 @@ namespace GarveVio.Proxy.Messages
 		/// <summary>
 		/// Reads 63 registers from address 3640.
 		/// </summary>
-		public NetInfoQuery(byte address) : base(address, 3640, 63)
+		public NetInfoQuery(byte address) : base(address, (ushort)NetInfoRegister.FirstRegister, 63)
 		{
 		}
 

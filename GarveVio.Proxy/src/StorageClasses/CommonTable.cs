@@ -24,7 +24,7 @@ namespace GarveVio.Proxy.StorageClasses
         public static UInt16 BatteryVoltage(GarveVio.Proxy.Transport.WirelessNetworkTransport transport, int modbusAddress)
         {
             // The read value is narrowed to 16 bits; wider results lose their high bits.
-            UInt16 batteryMilliVolts = (UInt16)(transport.ReadSingleRegister((byte)modbusAddress, 3703, 3, 200));
+            UInt16 batteryMilliVolts = (UInt16)(transport.ReadSingleRegister((byte)modbusAddress, (ushort)Proxy.Transport.CurrentDataTable.BatteryVoltage, 3, 200));
             return batteryMilliVolts;
         }
     }

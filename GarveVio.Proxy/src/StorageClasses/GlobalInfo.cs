@@ -31,7 +31,7 @@ namespace GarveVio.Proxy.StorageClasses
             Address = (byte)nodeAddress;
             // Register 3607 is the page register (see Page). It is set to 0 before the bulk query,
             // so the block is read from page 0.
-            _transport().WriteSingleRegister(Address, 3607, 0, 3, 500);
+            _transport().WriteSingleRegister(Address, (ushort)GlobalRegister.Page, 0, 3, 500);
 
             GlobalDataQuery query = new GlobalDataQuery(Address);
             GlobalDataResponse response =
@@ -41,12 +41,12 @@ namespace GarveVio.Proxy.StorageClasses
 
 
         #region
-        public const ushort RADIO_OFF = 0x0002 /*2*/;
+        public const ushort RADIO_OFF = 0x0002;
         /// <summary>
         /// This is the 16-bit complement of RADIO_OFF. Through the short cast in the setter, the
         /// same 16 bits are written.
         /// </summary>
-        public const ushort RADIO_ON = 0xfffd /*65533*/;
+        public const ushort RADIO_ON = 0xfffd;
 
         private readonly Func<WirelessNetworkTransport> _transport;
 
@@ -148,7 +148,7 @@ namespace GarveVio.Proxy.StorageClasses
         {
             get
             {
-                ushort address = 3584;
+                ushort address = (ushort)GlobalRegister.FirmwareVersionMajor;
                 _firmwareVersionMajor.Value = Read(address++);
                 _firmwareVersionMinor.Value = Read(address);
                 return Version;
@@ -174,13 +174,13 @@ namespace GarveVio.Proxy.StorageClasses
             {
                 // The write to 3586 is made with page 0x6e0c. Afterwards the page is set to 0, not
                 // to its earlier value, and RadioUsage is read back to refresh the cache.
-                Page = 0x6e0c;/*28172*/
+                Page = NodeProxyBase.MemoryKey;
                 //sets the actual value.
                 _transport().WriteSingleRegister(Address, 3586, (short)value, 3, 500);
                 // This blocks the caller for five seconds on every write.
                 Thread.Sleep(5000);
-                Page = 0x0000/*0*/;
-                ushort current = RadioUsage;
+                Page = 0;
+                _ = RadioUsage;
 
             }
         }
@@ -195,8 +195,8 @@ namespace GarveVio.Proxy.StorageClasses
             // The page is read first so that it can be put back after the command write. Unlike
             // RadioUsage, this returns to the earlier page rather than to 0.
             ushort currentPage = Page;
-            Page = 0x6e0c /*28172*/;
-            _transport().WriteSingleRegister(Address, 3596, code, 3, 500);
+            Page = NodeProxyBase.MemoryKey;
+            _transport().WriteSingleRegister(Address, (ushort)GlobalRegister.Command, code, 3, 500);
             Page = currentPage;
         }
 
@@ -205,7 +205,7 @@ namespace GarveVio.Proxy.StorageClasses
             set
             {
                 // The unchecked cast keeps the bit pattern, e.g. -60 is sent as 0xFFC4 (65476).
-                _transport().WriteSingleRegister(Address, (ushort)3603, unchecked((ushort)value));
+                _transport().WriteSingleRegister(Address, (ushort)GlobalRegister.TzOffset, unchecked((ushort)value));
                 _timeZoneOffsetMinutes.Value = value;
             }
             get
@@ -218,7 +218,7 @@ namespace GarveVio.Proxy.StorageClasses
             get
             {
                 // Three registers from 3604 hold the six date/time bytes.
-                ReadHoldingRegistersQuery query = new ReadHoldingRegistersQuery((ushort)Address, (ushort)3604, (ushort)3);
+                ReadHoldingRegistersQuery query = new ReadHoldingRegistersQuery(Address, (ushort)GlobalRegister.DateTimeSm, 3);
                 SystemTimeResponse response = new SystemTimeResponse();
                 _transport().SendAndReceive(query, response, 2, 2000);
                 if (response.IsValid())
@@ -235,7 +235,7 @@ namespace GarveVio.Proxy.StorageClasses
                 ApplicationLog.UseGlobalLogger(MessageLevel.Debug, "GlobalInfo", string.Format("{0}", value));
                 // The node is set one second ahead of the given time.
                 var field = new CaltetixDateTimeField(value.AddSeconds(1.0));
-                var query = new ModbusRtuWriteBlockQuery(Address, (ushort)3604, field.AsBytes());
+                var query = new ModbusRtuWriteBlockQuery(Address, (ushort)GlobalRegister.DateTimeSm, field.AsBytes());
                 var response = new SetDateTimeResponse();
                 _transport().SendAndReceive(query, response, 3, 500);
             }
@@ -256,11 +256,8 @@ namespace GarveVio.Proxy.StorageClasses
                 ConfigInfo info = ConfigInfo.ConfigInfoFactory(
                     FirmwareVersion(),
                     _configuration.Value);
-                                        // Only levels 1 and 0 are set from here.
-                                        info.DebugLevel
-                                            =
-                                            value ? (byte)0x01
-                                                      : (byte)0x00;
+                // Only levels 1 and 0 are set from here.
+                info.DebugLevel = value ? 1u : 0u;
                 Configuration = info.Value;
             }
         }
@@ -282,14 +279,14 @@ namespace GarveVio.Proxy.StorageClasses
             {
                 // Like RadioUsage, the write is made with page 0x6e0c and the page is set to 0
                 // afterwards.
-                Page = 0x6e0c /*28172*/;
-                _transport().WriteSingleRegister(Address, 3593, unchecked((short)value), 3, 500);
-                Page = 0x0000/*0*/;
+                Page = NodeProxyBase.MemoryKey;
+                _transport().WriteSingleRegister(Address, (ushort)GlobalRegister.Config, unchecked((short)value), 3, 500);
+                Page = 0;
                 _configuration.Value = value;
             }
             get
             {
-                _configuration.Value = (ushort)_transport().ReadSingleRegister(Address, 3593, 3, 500);
+                _configuration.Value = (ushort)_transport().ReadSingleRegister(Address, (ushort)GlobalRegister.Config, 3, 500);
                 return _configuration.Value;
             }
         }
@@ -306,7 +303,7 @@ namespace GarveVio.Proxy.StorageClasses
                 // Only the low 8 bits are sent, e.g. 300 is written as 44. The cached value is not
                 // updated, so the getter still shows the bulk-loaded one. The same holds for
                 // ModbusTimeout and AlarmTime.
-                _transport().WriteSingleRegister(Address, 3598, (short)(value & 255), 3, 200);
+                _transport().WriteSingleRegister(Address, (ushort)GlobalRegister.RTCCal, (short)(value & 255), 3, 200);
             }
             get
             {
@@ -323,7 +320,7 @@ namespace GarveVio.Proxy.StorageClasses
         {
             set
             {
-                ModbusRtuWriteSingleQuery query = new ModbusRtuWriteSingleQuery(Address, (ushort)3601,
+                ModbusRtuWriteSingleQuery query = new ModbusRtuWriteSingleQuery(Address, (ushort)GlobalRegister.ModbusTimeout,
                                                                                 unchecked((short)value));
                 PresetSingleRegisterResponse response = new PresetSingleRegisterResponse();
                 _transport().SendAndReceive(query, response, 3, 1000);
@@ -338,7 +335,7 @@ namespace GarveVio.Proxy.StorageClasses
         {
             set
             {
-                _transport().WriteSingleRegister(Address, 3602, unchecked((short)value), 3, 500);
+                _transport().WriteSingleRegister(Address, (ushort)GlobalRegister.ScanRateTemp, unchecked((short)value), 3, 500);
                 _scanRateTemp.Value = value;
             }
             get
@@ -351,7 +348,7 @@ namespace GarveVio.Proxy.StorageClasses
         {
             set
             {
-                _transport().WriteSingleRegister(Address, 3594, unchecked((short)value), 3, 200);
+                _transport().WriteSingleRegister(Address, (ushort)GlobalRegister.AlarmMinutes, unchecked((short)value), 3, 200);
             }
             get
             {
@@ -364,7 +361,7 @@ namespace GarveVio.Proxy.StorageClasses
             set
             {
                 DebugHelper.LogCommMessage(string.Format("writing slottime {0}", value));
-                _transport().WriteSingleRegister(Address, 3592, unchecked((short)value), 3, 500);
+                _transport().WriteSingleRegister(Address, (ushort)GlobalRegister.Nslottime, unchecked((short)value), 3, 500);
                 _nSlotTime.Value = value;
             }
         }
@@ -373,14 +370,14 @@ namespace GarveVio.Proxy.StorageClasses
         {
             get
             {
-                _page.Value = (ushort)_transport().ReadSingleRegister(Address, 3607, 3, 500);
+                _page.Value = (ushort)_transport().ReadSingleRegister(Address, (ushort)GlobalRegister.Page, 3, 500);
                 DebugHelper.LogCommMessage(string.Format("reading page {0}", _page.Value));
                 return _page.Value;
             }
             set
             {
                 DebugHelper.LogCommMessage(string.Format("writing page {0}", value));
-                _transport().WriteSingleRegister(Address, 3607, (short)value, 3, 500);
+                _transport().WriteSingleRegister(Address, (ushort)GlobalRegister.Page, (short)value, 3, 500);
                 _page.Value = value;
             }
         }

@@ -23,7 +23,7 @@ namespace GarveVio.Proxy.StorageClasses
             Address = (byte) nodeAddress;
 
             //set the node to meta mode refresh the register values
-            _transport.Invoke().WriteSingleRegister(Address, 0x0E17, 0, 3, 500);
+            _transport.Invoke().WriteSingleRegister(Address, (ushort)GlobalRegister.Page, 0, 3, 500);
      
             //update the meta-data
             var qry = new MetaDataQuery(Address);
@@ -146,12 +146,12 @@ namespace GarveVio.Proxy.StorageClasses
         {
             get
             {
-                _readAddress.Value = RefreshMyLongRegister(0x0E19);
+                _readAddress.Value = RefreshMyLongRegister((ushort)MetaRegister.DataReadLsw);
                 return new MemoryAddress(_readAddress.Value);
             }
             set
             {
-                _transport.Invoke().WriteLongRegister(Address, 0x0E19, value.Address, 3, 1000);
+                _transport.Invoke().WriteLongRegister(Address, (ushort)MetaRegister.DataReadLsw, value.Address, 3, 1000);
                 _readAddress.Value = value.Address;
             }
         }
@@ -160,12 +160,12 @@ namespace GarveVio.Proxy.StorageClasses
         {
             get
             {
-                _writeAddress.Value = RefreshMyLongRegister(0x0E1B);
+                _writeAddress.Value = RefreshMyLongRegister((ushort)MetaRegister.DataWriteLsw);
                 return new MemoryAddress(_writeAddress.Value);
             }
             set
             {
-                _transport.Invoke().WriteLongRegister(Address, 0x0E1B, value.Address, 3, 1000);
+                _transport.Invoke().WriteLongRegister(Address, (ushort)MetaRegister.DataWriteLsw, value.Address, 3, 1000);
                 _writeAddress.Value = value.Address;
             }
         }
@@ -173,12 +173,12 @@ namespace GarveVio.Proxy.StorageClasses
         {
             get
             {
-                _dataStartAddress.Value = RefreshMyLongRegister(0x0E1D);
+                _dataStartAddress.Value = RefreshMyLongRegister((ushort)MetaRegister.DataStartAddressLsw);
                 return new MemoryAddress(_dataStartAddress.Value);
             }
             set
             {
-                _transport.Invoke().WriteLongRegister(Address, 0x0E1D, value.Address, 3, 1000);
+                _transport.Invoke().WriteLongRegister(Address, (ushort)MetaRegister.DataStartAddressLsw, value.Address, 3, 1000);
                 _dataStartAddress.Value = value.Address;
             }
         }
@@ -190,12 +190,12 @@ namespace GarveVio.Proxy.StorageClasses
         {
             get
             {
-                _modbusWrite.Value = RefreshMyLongRegister(0x0E29);
+                _modbusWrite.Value = RefreshMyLongRegister((ushort)MetaRegister.ModbusWriteLsw);
                 return new MemoryAddress(_modbusWrite.Value);
             }
             set
             {
-                _transport.Invoke().WriteLongRegister(Address, 0x0E29, value.Address, 3, 1000);
+                _transport.Invoke().WriteLongRegister(Address, (ushort)MetaRegister.ModbusWriteLsw, value.Address, 3, 1000);
                 _modbusWrite.Value = value.Address;
             }
         }
@@ -203,12 +203,12 @@ namespace GarveVio.Proxy.StorageClasses
         {
             get
             {
-                _modbusRead.Value = RefreshMyLongRegister(0x0E27);
+                _modbusRead.Value = RefreshMyLongRegister((ushort)MetaRegister.ModbusReadLsw);
                 return new MemoryAddress(_modbusRead.Value);
             }
             set
             {
-                _transport.Invoke().WriteLongRegister(Address, 0x0E27, value.Address, 3, 1000);
+                _transport.Invoke().WriteLongRegister(Address, (ushort)MetaRegister.ModbusReadLsw, value.Address, 3, 1000);
                 _modbusRead.Value = value.Address;
             }
         }
@@ -216,7 +216,7 @@ namespace GarveVio.Proxy.StorageClasses
         {
             get
             {
-                _errorWriteAddress.Value = RefreshMyShortRegister(0x0E21);
+                _errorWriteAddress.Value = RefreshMyShortRegister((ushort)MetaRegister.ErrorWriteAddress);
                 return _errorWriteAddress.Value;
             }
         }
@@ -225,7 +225,7 @@ namespace GarveVio.Proxy.StorageClasses
         {
             get
             {
-                _errorReadAddress.Value = RefreshMyShortRegister(0x0E22);
+                _errorReadAddress.Value = RefreshMyShortRegister((ushort)MetaRegister.ErrorReadAddress);
                 return _errorReadAddress.Value;
             }
         }
@@ -237,14 +237,14 @@ namespace GarveVio.Proxy.StorageClasses
         {
             get
             {
-                _dataCount.Value = RefreshMyLongRegister(0x0E1F);
+                _dataCount.Value = RefreshMyLongRegister((ushort)MetaRegister.DataArrayCountLsw);
                 return _dataCount.Value;
             }
             set
             {
                 var temp = new LongDataField(Int32ByteOrder.CDAB) {Value = value};
                 var block = temp.AsBytes();
-                if (_transport.Invoke().WriteBlock(Address, 0x0E1F, block, 3, 500))
+                if (_transport.Invoke().WriteBlock(Address, (ushort)MetaRegister.DataArrayCountLsw, block, 3, 500))
                     _dataCount.Value = value;
             }
         }
@@ -256,7 +256,7 @@ namespace GarveVio.Proxy.StorageClasses
         {
             get
             {
-                _errorCount.Value = (ushort) _transport.Invoke().ReadSingleRegister(Address, 0x0E23, 3, 200);
+                _errorCount.Value = (ushort) _transport.Invoke().ReadSingleRegister(Address, (ushort)MetaRegister.ErrorCodeCount, 3, 200);
                 return _errorCount.Value;
             }
             set
@@ -265,9 +265,9 @@ namespace GarveVio.Proxy.StorageClasses
 
                 // Zeroes the error read pointer, the error write pointer and the count, in that
                 // order, so afterwards the log reads as empty.
-                _transport.Invoke().WriteSingleRegister(Address, 0x0E22, 0, 3, 200);
-                _transport.Invoke().WriteSingleRegister(Address, 0x0E21, 0, 3, 200);
-                _transport.Invoke().WriteSingleRegister(Address, 0x0E23, 0, 3, 200);
+                _transport.Invoke().WriteSingleRegister(Address, (ushort)MetaRegister.ErrorReadAddress, 0, 3, 200);
+                _transport.Invoke().WriteSingleRegister(Address, (ushort)MetaRegister.ErrorWriteAddress, 0, 3, 200);
+                _transport.Invoke().WriteSingleRegister(Address, (ushort)MetaRegister.ErrorCodeCount, 0, 3, 200);
                 _errorCount.Value = value;
             }
         }
@@ -296,7 +296,7 @@ namespace GarveVio.Proxy.StorageClasses
             }
             set
             {
-                _transport.Invoke().WriteSingleRegister(Address, 0x0E26, (short)value, 3, 200);
+                _transport.Invoke().WriteSingleRegister(Address, (ushort)MetaRegister.ScanRateMinutes, (short)value, 3, 200);
             }
         }
         public ushort WarningThreshold
@@ -315,12 +315,12 @@ namespace GarveVio.Proxy.StorageClasses
         {
             get
             {
-                _deployTimeout.Value = RefreshMyShortRegister(0x0E2F);
+                _deployTimeout.Value = RefreshMyShortRegister((ushort)MetaRegister.DeployTimeout);
                 return _deployTimeout.Value;
             }
             set
             {
-                _transport.Invoke().WriteSingleRegister(Address, 0x0E2F, (short) value, 3, 200);
+                _transport.Invoke().WriteSingleRegister(Address, (ushort)MetaRegister.DeployTimeout, (short) value, 3, 200);
             }
         }
         /// <summary>
@@ -331,56 +331,56 @@ namespace GarveVio.Proxy.StorageClasses
         {
             get
             {
-                _setupOffTime.Value = RefreshMyShortRegister(0x0E30);
+                _setupOffTime.Value = RefreshMyShortRegister((ushort)MetaRegister.DeployOffTime);
                 return _setupOffTime.Value;
             }
             set
             {
                 var temp = new UInt16DataField(true) {Value = value};
                 var block = temp.AsBytes();
-                _transport.Invoke().WriteBlock(Address, 0x0E30, block, 3, 500);
+                _transport.Invoke().WriteBlock(Address, (ushort)MetaRegister.DeployOffTime, block, 3, 500);
             }
         }
         public ushort DeployOnTime
         {
             get
             {
-                _setupOnTime.Value = RefreshMyShortRegister(0x0E31);
+                _setupOnTime.Value = RefreshMyShortRegister((ushort)MetaRegister.DeployOnTime);
                 return _setupOnTime.Value;
             }
             set
             {
                 var temp = new UInt16DataField(true) {Value = value};
                 var block = temp.AsBytes();
-                _transport.Invoke().WriteBlock(Address, 0x0E31, block, 3, 500);
+                _transport.Invoke().WriteBlock(Address, (ushort)MetaRegister.DeployOnTime, block, 3, 500);
             }
         }
         public ushort NormalOffTime
         {
             get
             {
-                _normalOffTime.Value = RefreshMyShortRegister(0x0E32);
+                _normalOffTime.Value = RefreshMyShortRegister((ushort)MetaRegister.NormalOffTime);
                 return _normalOffTime.Value;
             }
             set
             {
                 var temp = new UInt16DataField(true) {Value = value};
                 var block = temp.AsBytes();
-                _transport.Invoke().WriteBlock(Address, 0x0E32, block, 3, 500);
+                _transport.Invoke().WriteBlock(Address, (ushort)MetaRegister.NormalOffTime, block, 3, 500);
             }
         }
         public ushort NormalOnTime
         {
             get
             {
-                _normalOnTime.Value = RefreshMyShortRegister(0x0E33);
+                _normalOnTime.Value = RefreshMyShortRegister((ushort)MetaRegister.NormalOnTime);
                 return _normalOnTime.Value;
             }
             set
             {
                 var temp = new UInt16DataField(true) {Value = value};
                 var block = temp.AsBytes();
-                _transport.Invoke().WriteBlock(Address, 0x0E33, block, 3, 500);
+                _transport.Invoke().WriteBlock(Address, (ushort)MetaRegister.NormalOnTime, block, 3, 500);
             }
         }
         public ushort MetaDataWriteCount

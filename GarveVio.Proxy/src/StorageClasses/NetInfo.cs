@@ -25,7 +25,7 @@ namespace GarveVio.Proxy.StorageClasses
         public NetInfo(Func<WirelessNetworkTransport> getCurrentTransport, ushort nodeAddress):this()
         {
             //set the selected node to NET mode and refresh the register
-            getCurrentTransport.Invoke().WriteSingleRegister((byte)nodeAddress, 0x0E17, 0, 3, 500);
+            getCurrentTransport.Invoke().WriteSingleRegister((byte)nodeAddress, (ushort)GlobalRegister.Page, 0, 3, 500);
             //actually extract the data...
             var qry = new NetInfoQuery(nodeAddress);
             // The response fills the fields of this object through DataList, so the order of _data

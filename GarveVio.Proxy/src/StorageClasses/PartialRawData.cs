@@ -21,14 +21,14 @@ namespace GarveVio.Proxy.StorageClasses
 
 		#region IDataField Interface
 
-		public uint Length { get; private set; } = 32;
+		public uint Length { get; private set; } = DataCommon.DataByteWidth;
 
 		public bool BigEndian { get; set; }
 
 		public byte[] AsBytes()
 		{
 			// 32 bytes covers the index and code bytes, serial, time and the 20 payload bytes.
-			var data = new byte[32];
+			var data = new byte[DataCommon.DataByteWidth];
 			uint offset = 0;
 			Pack(data, ref offset);
 			return data;

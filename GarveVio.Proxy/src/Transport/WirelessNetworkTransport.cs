@@ -9,13 +9,12 @@ namespace GarveVio.Proxy.Transport
         public static SerialPortParameters Parameters(string portName)
         {
             // 115200 baud with a 1 s read and 0.5 s write timeout.
-            var param = new SerialPortParameters(115200)
+            return new SerialPortParameters(115200)
             {
                 Name = portName,
                 ReadTimeout = 1000,
                 WriteTimeout = 500,
             };
-            return param;
         }
 
         public WirelessNetworkTransport(IPortManager portManager) : base(portManager)
